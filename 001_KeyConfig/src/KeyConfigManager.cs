@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -59,7 +58,7 @@ namespace KeyConfig
                     // action, still held, does not exit at once.
                     if (key.Value == 1)
                     {
-                        StreamWriter sw = new StreamWriter("..\\script\\keyconfig_pad.txt");
+                        StreamWriter sw = new StreamWriter("../script/keyconfig_pad.txt");
                         foreach (KeyValuePair<string, Buttons> selectedkey in SelectedKey)
                         {
                             // Each line is the first letter of the button name and the action.

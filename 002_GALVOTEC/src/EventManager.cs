@@ -6,7 +6,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 
 using GALVOTEC.Resource;
-using GALVOTEC.SystemTool;
 using GALVOTEC.Token;
 using GALVOTEC.Input;
 

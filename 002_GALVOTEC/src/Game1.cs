@@ -3,7 +3,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
@@ -24,6 +23,9 @@ namespace GALVOTEC
         public Game1()
         {
             graphics = new GraphicsDeviceManager(this);
+            // XNA 3.1 opened an 800x600 back buffer by default; the HUD and camera rely on it.
+            graphics.PreferredBackBufferWidth = 800;
+            graphics.PreferredBackBufferHeight = 600;
             Content.RootDirectory = "Content";
         }
 
@@ -123,12 +125,12 @@ namespace GALVOTEC
             GraphicsDevice.Clear(Color.Black);
 
             //通常Blendを使う画像郡
-            spriteBatch.Begin( SpriteBlendMode.AlphaBlend,SpriteSortMode.BackToFront,SaveStateMode.None );
+            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
             DrawAll();
             spriteBatch.End();
 
             //WeaponListの中でAddBlendを指定したものだけ特別な描画Modeで描画
-            spriteBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.BackToFront, SaveStateMode.None);
+            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.Additive);
             // Additive particles and weapons are drawn here after the alpha batch ends, so they
             // land on top of the whole scene.
             foreach (Token.Particle in_particle in Token.TokenManager.ParticleList)

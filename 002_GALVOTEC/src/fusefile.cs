@@ -158,7 +158,7 @@ namespace GALVOTEC.Token {
 	// Triggerクラス
 	// プレイヤーが重なった瞬間に効果を発動させる物体
 	// 静止した物体のみが対象
-	internal class Trigger : Token.Obstacle {
+	internal class Trigger : Obstacle {
 		bool mRunLock;
 
 		public bool RunLock {
@@ -204,7 +204,7 @@ namespace GALVOTEC.Token {
 	// Invisibleクラス
 	// プレイヤーが重なると、IDに指定されたイベントを発動する
 	// 画像は表示されない
-	internal class Invisible : Token.Trigger {
+	internal class Invisible : Trigger {
 		// コンストラクタ
 		public Invisible(float x, float y, int w, int h, string id) {
 			this.Pos = new Vector2(x, y);
@@ -216,26 +216,26 @@ namespace GALVOTEC.Token {
 
 		// 実行用メソッド
 		public override void Run() {
-			Token.EventManager.InputQueue(ID);
+			EventManager.InputQueue(ID);
 
 			// The player's position relative to the zone is clamped to sit 0.2 inside the zone
 			// edges. The player's foot point keeps half its width from the sides and its full
 			// height from the top. For example, a 40-wide player in a 200-wide zone gets X between
 			// 20.2 and 179.8.
-			Vector2 relPos = (Token.TokenManager.Player.Pos - Pos);
-			if (relPos.X < Token.TokenManager.Player.Size.X / 2) {
+			Vector2 relPos = (TokenManager.Player.Pos - Pos);
+			if (relPos.X < TokenManager.Player.Size.X / 2) {
 				relPos.X = 0.2f
-					+ Token.TokenManager.Player.Size.X / 2;
+					+ TokenManager.Player.Size.X / 2;
 			}
 
-			if (relPos.X > Size.X - Token.TokenManager.Player.Size.X / 2) {
+			if (relPos.X > Size.X - TokenManager.Player.Size.X / 2) {
 				relPos.X = Size.X
-					- Token.TokenManager.Player.Size.X / 2
+					- TokenManager.Player.Size.X / 2
 					- 0.2f;
 			}
 
-			if (relPos.Y < Token.TokenManager.Player.Size.Y) {
-				relPos.Y = Token.TokenManager.Player.Size.Y + 0.2f;
+			if (relPos.Y < TokenManager.Player.Size.Y) {
+				relPos.Y = TokenManager.Player.Size.Y + 0.2f;
 			}
 
 			if (relPos.Y > Size.Y) {
@@ -244,7 +244,7 @@ namespace GALVOTEC.Token {
 
 			// This is handed to the event system as the entry offset, so a reloaded scene can
 			// place the player at the same spot inside the matching zone.
-			Token.EventManager.LoadEventDistance = relPos;
+			EventManager.LoadEventDistance = relPos;
 
 			base.Run();
 		}
@@ -266,7 +266,7 @@ namespace GALVOTEC.Token {
 	// Switchクラス
 	// プレイヤーがフィールドの外→内の順で通ると、イベントを実行
 	// 画像が表示される
-	internal class Switch : Token.Trigger {
+	internal class Switch : Trigger {
 		// コンストラクタ
 		public Switch(float x, float y, string id) {
 			Pos = new Vector2(x, y);
@@ -278,7 +278,7 @@ namespace GALVOTEC.Token {
 			IsUnderGravity = false;
 			IsSolid = false;
 
-			AnimeCont = Token.AnimeLibrary.ContainerList["switch"];
+			AnimeCont = AnimeLibrary.ContainerList["switch"];
 			SetAnime("STAY", -1);
 		}
 
@@ -289,7 +289,7 @@ namespace GALVOTEC.Token {
 
 			SetAnime("PRESSED", -1);
 
-			Token.EventManager.InputQueue(ID);
+			EventManager.InputQueue(ID);
 
 			base.Run();
 		}
@@ -302,7 +302,7 @@ namespace GALVOTEC.Token {
 
 			// Unpressing the switch queues the same event ID again, so the event handler sees both
 			// presses and releases.
-			Token.EventManager.InputQueue(ID);
+			EventManager.InputQueue(ID);
 
 			base.RunUnlock();
 		}
@@ -324,7 +324,7 @@ namespace GALVOTEC.Token {
 	// Statueクラス
 	// プレイヤーがフィールドの外→内の順で通ると、イベントを実行（コントローラのキーが押されているとき限定）
 	// 画像が表示される
-	internal class Statue : Token.Trigger {
+	internal class Statue : Trigger {
 
 		// コンストラクタ
 		public Statue(float x, float y, string id) {
@@ -338,7 +338,7 @@ namespace GALVOTEC.Token {
 
 			ID = id;
 
-			AnimeCont = Token.AnimeLibrary.ContainerList["trigger_statue"];
+			AnimeCont = AnimeLibrary.ContainerList["trigger_statue"];
 
 			// The statue's starting pose follows its saved flag. The ID must exist in FlagDict or
 			// the indexer throws.
@@ -358,9 +358,9 @@ namespace GALVOTEC.Token {
 
 			SetAnime("RUN", 1);
 
-			Token.EventManager.InputQueue(ID);
+			EventManager.InputQueue(ID);
 			// A general "STATUE" event is queued after the statue's own ID on every use.
-			Token.EventManager.InputQueue("STATUE");
+			EventManager.InputQueue("STATUE");
 
 			base.Run();
 		}
@@ -403,7 +403,7 @@ namespace GALVOTEC.Token {
 					new Vector2((Constants.ConstDict["SCREEN_WIDTH"] / 2) - 120,
 						(Constants.ConstDict["SCREEN_HEIGHT"] / 2) - 34),
 					default(Microsoft.Xna.Framework.Rectangle?),
-					Microsoft.Xna.Framework.Graphics.Color.White,
+					Color.White,
 					0f,
 					default(Vector2),
 					1f,
@@ -420,7 +420,7 @@ namespace GALVOTEC.Token {
 	// さらに、Flagの中身を反転させる（Flagがfalseだったら、実行後にFlagの中身はtrue）
 	// 画像が表示される
 
-	internal class Lever : Token.Trigger {
+	internal class Lever : Trigger {
 
 		// コンストラクタ
 		public Lever(float x, float y, string id) {
@@ -428,7 +428,7 @@ namespace GALVOTEC.Token {
 			Size = new Vector2(128, 1);
 			Texture = Resource.ImgManager.Texture[Resource.ImgName.trigger_lever];
 			TexturePos = new Vector2(-80, -160);
-			AnimeCont = Token.AnimeLibrary.ContainerList["trigger_lever"];
+			AnimeCont = AnimeLibrary.ContainerList["trigger_lever"];
 
 			ID = id;
 			if (Flags.FlagDict[ID]) {
@@ -450,21 +450,21 @@ namespace GALVOTEC.Token {
 
 				// The player's pull animation is mirrored by facing, so the same lever direction
 				// plays the opposite clip when facing left.
-				if (Token.TokenManager.Player.IsFacingRight) {
-					Token.TokenManager.Player.SetAnimeOrder(null, "LEVER_TO_LEFT", 1);
+				if (TokenManager.Player.IsFacingRight) {
+					TokenManager.Player.SetAnimeOrder(null, "LEVER_TO_LEFT", 1);
 				} else {
-					Token.TokenManager.Player.SetAnimeOrder(null, "LEVER_TO_RIGHT", 1);
+					TokenManager.Player.SetAnimeOrder(null, "LEVER_TO_RIGHT", 1);
 				}
-				Token.EventManager.InputQueue(ID + "_TO_LEFT");
+				EventManager.InputQueue(ID + "_TO_LEFT");
 			} else {
 				SetAnime("TO_RIGHT", 1);
 
-				if (Token.TokenManager.Player.IsFacingRight) {
-					Token.TokenManager.Player.SetAnimeOrder(null, "LEVER_TO_RIGHT", 1);
+				if (TokenManager.Player.IsFacingRight) {
+					TokenManager.Player.SetAnimeOrder(null, "LEVER_TO_RIGHT", 1);
 				} else {
-					Token.TokenManager.Player.SetAnimeOrder(null, "LEVER_TO_LEFT", 1);
+					TokenManager.Player.SetAnimeOrder(null, "LEVER_TO_LEFT", 1);
 				}
-				Token.EventManager.InputQueue(ID + "_TO_RIGHT");
+				EventManager.InputQueue(ID + "_TO_RIGHT");
 			}
 
 			// The flag is flipped after the event name is picked, so the queued name describes the
@@ -488,7 +488,7 @@ namespace GALVOTEC.Token {
 		private bool IsListeningKey(Obstacle obs) {
 			// The lever only responds once the player has every part and both hands are flagged.
 			// The vertical tolerance is 10, tighter than the 100 used by statues and save points.
-			if (Token.TokenManager.Player.State != Token.PlayerState.GotAll)
+			if (TokenManager.Player.State != PlayerState.GotAll)
 				return false;
 			if (!Flags.FlagDict["RIGHTHAND"] || !Flags.FlagDict["LEFTHAND"])
 				return false;
@@ -511,7 +511,7 @@ namespace GALVOTEC.Token {
 					new Vector2((Constants.ConstDict["SCREEN_WIDTH"] / 2) - 120,
 						(Constants.ConstDict["SCREEN_HEIGHT"] / 2) - 34),
 					default(Microsoft.Xna.Framework.Rectangle?),
-					Microsoft.Xna.Framework.Graphics.Color.White,
+					Color.White,
 					0,
 					default(Vector2),
 					1f,
@@ -527,7 +527,7 @@ namespace GALVOTEC.Token {
 	// プレイヤーが重なると、ライフと時間を回復させて、
 	// IDに指定されたイベントを発動する
 	// 画像が表示される
-	internal class SavePoint : Token.Trigger {
+	internal class SavePoint : Trigger {
 		// コンストラクタ
 		public SavePoint(float x, float y, string id) {
 			Pos = new Vector2(x, y);
@@ -543,11 +543,11 @@ namespace GALVOTEC.Token {
 
 		// 実行メソッド
 		public override void Run() {
-			Token.EventManager.InputQueue("SAVE");
+			EventManager.InputQueue("SAVE");
 			// The heal flags are reset before healing, so that resets and healing both happen at
 			// the moment of saving.
 			Flags.ResetHealFlags();
-			Token.TokenManager.Player.Heal(Token.TokenManager.Player.MaxLife);
+			TokenManager.Player.Heal(TokenManager.Player.MaxLife);
 			SoundManager.PlaySE("gimmick_save");
 
 			base.Run();
@@ -583,7 +583,7 @@ namespace GALVOTEC.Token {
 					new Vector2((Constants.ConstDict["SCREEN_WIDTH"] / 2) - 120,
 						(Constants.ConstDict["SCREEN_HEIGHT"] / 2) - 34),
 					default(Microsoft.Xna.Framework.Rectangle?),
-					Microsoft.Xna.Framework.Graphics.Color.White,
+					Color.White,
 					0,
 					default(Vector2),
 					1f,
@@ -596,8 +596,8 @@ namespace GALVOTEC.Token {
 
 	// Holeクラス
 	// プレイヤーが上を歩くと、プレイヤーの落下イベントが発生する
-	internal class Hole : Token.Trigger {
-		Token.Plate mPlate;    // この穴が存在してる床のPlateインスタンス
+	internal class Hole : Trigger {
+		Plate mPlate;    // この穴が存在してる床のPlateインスタンス
 
 		// コンストラクタ
 		public Hole(float x, float y, int w_num, string id) {
@@ -618,11 +618,11 @@ namespace GALVOTEC.Token {
 				Flags.FlagDict[id]) {
 				// A hole whose flag is already set removes itself at once and never creates a
 				// plate. mPlate then stays null, so Collision must not be reached for such a hole.
-				Token.TokenManager.TriggerList.Remove(this);
+				TokenManager.TriggerList.Remove(this);
 				Die();
 			} else {
-				mPlate = new Token.Plate(new Vector2(x, y), new Vector2(Constants.ConstDict["SPRITE_SIZE"] * w_num + x, y));
-				Token.TokenManager.PlateList.AddLast(mPlate);
+				mPlate = new Plate(new Vector2(x, y), new Vector2(Constants.ConstDict["SPRITE_SIZE"] * w_num + x, y));
+				TokenManager.PlateList.AddLast(mPlate);
 			}
 		}
 
@@ -632,7 +632,7 @@ namespace GALVOTEC.Token {
 			// The ID is replaced after the first touch, so the hole's own flag key is no longer
 			// reachable through ID from here on.
 			ID = "TOUCHEDHOLE";
-			Token.EventManager.InputQueue("HOLE");
+			EventManager.InputQueue("HOLE");
 
 			base.Run();
 		}
@@ -642,9 +642,9 @@ namespace GALVOTEC.Token {
 
 			// The plate is removed before the fall starts, so nothing is left to hold the player
 			// up when FallHole runs.
-			Token.TokenManager.PlateList.Remove(mPlate);
-			Token.TokenManager.Player.PrepareFall();
-			Token.TokenManager.Player.FallHole();
+			TokenManager.PlateList.Remove(mPlate);
+			TokenManager.Player.PrepareFall();
+			TokenManager.Player.FallHole();
 
 			Die();
 		}
@@ -672,7 +672,7 @@ namespace GALVOTEC.Token {
 			ID = id;
 		}
 		public override void Run() {
-			Token.EventManager.InputQueue(ID);
+			EventManager.InputQueue(ID);
 
 			base.Run();
 		}
@@ -761,13 +761,13 @@ namespace GALVOTEC.Token {
 				- new Vector2(Constants.ConstDict["SCREEN_WIDTH"] / 2,
 					Constants.ConstDict["SCREEN_HEIGHT"] / 2);
 
-			Microsoft.Xna.Framework.Graphics.Color color = Microsoft.Xna.Framework.Graphics.Color.White;
+			Color color = Color.White;
 
 			if (TokenManager.Thunder != null && TokenManager.Thunder.HasOrder) {
 				// PassedRate scales brightness. At 0 the tiles are black, and at 0.5 the gray
 				// level is 127. A rate above 1 would overflow the byte cast.
 				byte gray = (byte)(255 * TokenManager.Thunder.PassedRate);
-				color = new Microsoft.Xna.Framework.Graphics.Color(gray, gray, gray);
+				color = new Color(gray, gray, gray);
 			}
 
 			in_batch.Draw(GALVOTEC.Resource.ImgManager.Texture[GALVOTEC.Resource.ImgName.mapchip],

@@ -177,23 +177,23 @@ namespace GALVOTEC.Token
             //方块下面一点（接触面方向）
             TokenManager.ParticleList.AddLast(new Particle(Pos.X,
                 (int)(Pos.Y - Size.Y * 0.7),
-                4, -9, 13, 78, 95, 0.27f, ImgName.effect_blockbreak, "", "effect_blockbreak", "PATTERN1", 1, grav: true));
+                4, -9, 13, 78, 95, 0.27f, ImgName.effect_blockbreak, "", "effect_blockbreak", "PATTERN1", 1, gravity: true));
 
             TokenManager.ParticleList.AddLast(new Particle(Pos.X,
                 (int)(Pos.Y - Size.Y * 0.7),
-                -1, -11, -15, 94, 45, 0.27f, ImgName.effect_blockbreak, "", "effect_blockbreak", "PATTERN2", 1, grav: true));
+                -1, -11, -15, 94, 45, 0.27f, ImgName.effect_blockbreak, "", "effect_blockbreak", "PATTERN2", 1, gravity: true));
 
             TokenManager.ParticleList.AddLast(new Particle(Pos.X,
                 (int)(Pos.Y - Size.Y * 0.7),
-                -3, -5, -5, 48, 66, 0.28f, ImgName.effect_blockbreak, "", "effect_blockbreak", "PATTERN3", 1, grav: true));
+                -3, -5, -5, 48, 66, 0.28f, ImgName.effect_blockbreak, "", "effect_blockbreak", "PATTERN3", 1, gravity: true));
 
             TokenManager.ParticleList.AddLast(new Particle(Pos.X,
                 (int)(Pos.Y - Size.Y * 0.7),
-                3, -5, 5, 75, 64, 0.29f, ImgName.effect_blockbreak, "", "effect_blockbreak", "PATTERN4", 1, grav: true));
+                3, -5, 5, 75, 64, 0.29f, ImgName.effect_blockbreak, "", "effect_blockbreak", "PATTERN4", 1, gravity: true));
 
             TokenManager.ParticleList.AddLast(new Particle(Pos.X,
                 (int)(Pos.Y - Size.Y * 0.7),
-                -3, -8, -13, 56, 65, 0.27f, ImgName.effect_blockbreak, "", "effect_blockbreak", "PATTERN5", 1, grav: true));
+                -3, -8, -13, 56, 65, 0.27f, ImgName.effect_blockbreak, "", "effect_blockbreak", "PATTERN5", 1, gravity: true));
 
             // All four outline plates must be removed before the player re-checks its footing, or
             // it could stand on a destroyed block.

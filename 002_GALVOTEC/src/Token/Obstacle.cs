@@ -425,7 +425,7 @@ namespace GALVOTEC.Token
             }
             return false;
         }
-        protected float Dot(Vector2 a, Vector2 b)
+        protected static float Dot(Vector2 a, Vector2 b)
         {
             return a.X * b.X + a.Y * b.Y;
         }

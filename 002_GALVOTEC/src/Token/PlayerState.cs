@@ -8,5 +8,6 @@ namespace GALVOTEC.Token
         All,
         HandOnly,
         FootOnly,
+        GotAll,
     }
 }

@@ -417,7 +417,7 @@ namespace GALVOTEC.Token
             }
         }
 
-        protected void SetAnime(string in_name, int in_loopnum)
+        protected void SetAnime(string in_name, int in_loopnum = -1)
         {
             //if having anime order, do not change animations
             if(HasAnimeOrder == true)

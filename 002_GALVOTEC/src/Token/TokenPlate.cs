@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 
 using GALVOTEC.Resource;
-using GALVOTEC.Draw;
 using GALVOTEC.Scene;
 
 namespace GALVOTEC.Token {
@@ -307,12 +306,8 @@ namespace GALVOTEC.Token {
         }
 
         public override void Draw(SpriteBatch in_batch) {
-            in_batch.GraphicsDevice.VertexDeclaration =
-                new VertexDeclaration(in_batch.GraphicsDevice, VertexPositionColor.VertexElements);
-
-            // A new effect and vertex declaration are created on every call.
-            BasicEffect line_effect = new BasicEffect(in_batch.GraphicsDevice, null);
-            line_effect.Begin();
+            // A new effect is created on every call.
+            BasicEffect line_effect = new BasicEffect(in_batch.GraphicsDevice);
 
             VertexPositionColor[] lines = new VertexPositionColor[2];
             // Maps pixels to clip space on an assumed 800x640 area: x 0..800 becomes -1..1, and y
@@ -323,11 +318,9 @@ namespace GALVOTEC.Token {
                                                         (320f - End.Y) / 320f, 0), Color.Black);
 
             foreach (EffectPass pass in line_effect.CurrentTechnique.Passes) {
-                pass.Begin();
+                pass.Apply();
                 in_batch.GraphicsDevice.DrawUserPrimitives(PrimitiveType.LineList, lines, 0, 1);
-                pass.End();
             }
-            line_effect.End();
         }
     }
     /// <summary>

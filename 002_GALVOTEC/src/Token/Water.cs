@@ -1,11 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using GALVOTEC.Anime;
-using GALVOTEC.Event;
 using GALVOTEC.Resource;
-using GALVOTEC.Sound;
-using GALVOTEC.Util;
 
 namespace GALVOTEC.Token
 {

@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using GALVOTEC.Resource;
-using GALVOTEC.InputController;
+using GALVOTEC.Input;
 
 namespace GALVOTEC.Token
 {
