@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using GALVOTEC.Input;
+using GALVOTEC.Scene;
+using GALVOTEC.Token;
+using Xunit;
+
+namespace GALVOTEC.Tests
+{
+    /// <summary>
+    /// The managers are static, so every test class that touches the game shares this collection
+    /// and runs one at a time.
+    /// </summary>
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture> { }
+
+    /// <summary>
+    /// One real Game1, started as the program starts it, in the test output folder (which holds the
+    /// game's script/ and Content/).
+    /// </summary>
+    public class GameFixture : IDisposable
+    {
+        internal Game1 Game;
+
+        public GameFixture()
+        {
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            File.Delete("script/data.txt");
+            Game = new Game1();
+            // Initializes, loads content and runs the first Update (title scene -> game scene).
+            Game.RunOneFrame();
+        }
+
+        public void Dispose()
+        {
+            File.Delete("script/data.txt");
+            Game.Dispose();
+        }
+
+        internal SceneManager Scenes
+        {
+            get { return (SceneManager)typeof(Game1).GetField("sceneManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game); }
+        }
+
+        /// <summary>
+        /// A new game from ENTRY, as SceneTitle starts it, with no save file.
+        /// </summary>
+        internal void Restart()
+        {
+            File.Delete("script/data.txt");
+            ClearEventQueues();
+            Flags.Initialize();
+            KeyManager.Initialize();
+            Scenes.ChangeScene("Game");
+        }
+
+        /// <summary>
+        /// Enters an event script as a map change does, and runs its INIT.
+        /// </summary>
+        internal void Enter(string script)
+        {
+            ClearEventQueues();
+            KeyManager.Initialize();
+            EventManager.LoadScript(script);
+            Frames(1);
+        }
+
+        /// <summary>
+        /// Runs the game scene's frames. Input comes from KeyManager.KeyState, set between frames.
+        /// </summary>
+        internal void Frames(int n)
+        {
+            for (int i = 0; i < n; i++)
+            {
+                Scenes.CurrentScene.Update();
+            }
+        }
+
+        internal static void Hold(KeyName key, bool down)
+        {
+            KeyManager.KeyState[key] = down ? KeyManager.KeyState[key] + 1 : 0;
+        }
+
+        /// <summary>
+        /// Runs frames with the keys held as the key manager counts them.
+        /// </summary>
+        internal void FramesHolding(int n, params KeyName[] keys)
+        {
+            for (int i = 0; i < n; i++)
+            {
+                foreach (KeyName key in keys) { Hold(key, true); }
+                Frames(1);
+            }
+            foreach (KeyName key in keys) { Hold(key, false); }
+        }
+
+        internal static int QueuedEvents(string id)
+        {
+            var list = (LinkedList<EventQueue>)typeof(EventManager).GetField("QueueList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var internalList = (LinkedList<EventQueue>)typeof(EventManager).GetField("InternalQueueList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            int n = 0;
+            foreach (EventQueue q in list) { if (q.ID == id) n++; }
+            foreach (EventQueue q in internalList) { if (q.ID == id) n++; }
+            return n;
+        }
+
+        private static void ClearEventQueues()
+        {
+            ((LinkedList<EventQueue>)typeof(EventManager).GetField("QueueList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            ((LinkedList<EventQueue>)typeof(EventManager).GetField("InternalQueueList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        }
+    }
+}
