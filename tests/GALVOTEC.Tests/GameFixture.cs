@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using GALVOTEC.Input;
+using GALVOTEC.Resource;
 using GALVOTEC.Scene;
 using GALVOTEC.Token;
 using Xunit;
@@ -47,9 +48,15 @@ namespace GALVOTEC.Tests
         /// <summary>
         /// A new game from ENTRY, as SceneTitle starts it, with no save file.
         /// </summary>
-        internal void Restart()
+        internal void Restart(bool keepSave = false)
         {
-            File.Delete("script/data.txt");
+            if (!keepSave) { File.Delete("script/data.txt"); }
+            // GAMESTART disposes the title and opening images; a test that starts again needs them.
+            foreach (ImgName name in new[] { ImgName.titlelogo, ImgName.logo, ImgName.op_bg, ImgName.op_house, ImgName.op_tree, ImgName.op_rain,
+                ImgName.op_thunder, ImgName.op_dullahan_stand, ImgName.op_body, ImgName.op_leftfoot, ImgName.op_rightfoot, ImgName.op_lefthand })
+            {
+                ImgManager.GetTexture(name);
+            }
             ClearEventQueues();
             Flags.Initialize();
             KeyManager.Initialize();
@@ -76,6 +83,15 @@ namespace GALVOTEC.Tests
             {
                 Scenes.CurrentScene.Update();
             }
+        }
+
+        /// <summary>
+        /// Presses or releases a keyboard key as SDL reports it to MonoGame's Keyboard.
+        /// </summary>
+        internal static void Keyboard(Microsoft.Xna.Framework.Input.Keys key, bool down)
+        {
+            var keys = (List<Microsoft.Xna.Framework.Input.Keys>)typeof(Microsoft.Xna.Framework.Input.Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            if (down) { keys.Add(key); } else { keys.Remove(key); }
         }
 
         internal static void Hold(KeyName key, bool down)
