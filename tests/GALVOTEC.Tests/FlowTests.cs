@@ -162,6 +162,22 @@ namespace GALVOTEC.Tests
             Press(Keys.O);
         }
 
+        [Fact]
+        public void ArrowsAndConfiguredLettersReachTheKeyState()
+        {
+            game.Enter("A01");
+            game.Frames(60);
+            GameFixture.Keyboard(Keys.Right, true);
+            GameFixture.Keyboard(Keys.X, true);
+            game.Game.RunOneFrame();
+            GameFixture.Keyboard(Keys.Right, false);
+            GameFixture.Keyboard(Keys.X, false);
+
+            Assert.True(KeyManager.KeyState[KeyName.keyRight] > 0);
+            Assert.True(KeyManager.KeyState[KeyName.keyB] > 0);
+            Assert.Null(Player.Follow);
+        }
+
         private void Press(Keys key)
         {
             GameFixture.Keyboard(key, true);
