@@ -216,6 +216,11 @@ namespace GALVOTEC.Tests
             for (int i = 0; i < 300 && EventManager.CurrentEventScriptName == "D01"; i++) { game.Frames(1); }
             Assert.True(Flags.FlagDict["HEAD"]);
             Assert.Equal("ENDING", EventManager.CurrentEventScriptName);
+
+            // The ending plays its ed_* images through to the last one.
+            game.Frames(1300);
+            Assert.Contains(TokenManager.ParticleList, p => p.ID == "EDSKY");
+            Assert.Contains(TokenManager.ParticleList, p => p.ID == "EDTHEEND");
         }
     }
 }
