@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using GALVOTEC.Input;
 using GALVOTEC.Resource;
@@ -114,18 +116,58 @@ namespace GALVOTEC.Tests
 
         internal static int QueuedEvents(string id)
         {
-            var list = (LinkedList<EventQueue>)typeof(EventManager).GetField("QueueList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var internalList = (LinkedList<EventQueue>)typeof(EventManager).GetField("InternalQueueList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             int n = 0;
-            foreach (EventQueue q in list) { if (q.ID == id) n++; }
-            foreach (EventQueue q in internalList) { if (q.ID == id) n++; }
+            foreach (LinkedList<EventQueue> list in EventQueues())
+            {
+                foreach (EventQueue q in list) { if (q.ID == id) n++; }
+            }
             return n;
         }
 
         private static void ClearEventQueues()
         {
-            ((LinkedList<EventQueue>)typeof(EventManager).GetField("QueueList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-            ((LinkedList<EventQueue>)typeof(EventManager).GetField("InternalQueueList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            foreach (LinkedList<EventQueue> list in EventQueues()) { list.Clear(); }
         }
+
+        // EventManager's queued events and those raised while it runs them.
+        private static LinkedList<EventQueue>[] EventQueues()
+        {
+            return new[] { "QueueList", "InternalQueueList" }.Select(name =>
+                (LinkedList<EventQueue>)typeof(EventManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).ToArray();
+        }
+
+        /// <summary>
+        /// Runs a built program (a dll under the repository) in workingDirectory with the VirtualPad
+        /// startup hook pressing the given buttons, and waits for it to exit by itself with code 0.
+        /// </summary>
+        internal static void RunWithVirtualPad(string dll, string workingDirectory, string presses, string delayMs = null)
+        {
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "GALVOTEC.slnx")))
+                root = Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(root));
+            ProcessStartInfo info = new ProcessStartInfo("dotnet");
+            info.ArgumentList.Add(Path.IsPathRooted(dll) ? dll : Path.Combine(root, dll));
+            info.WorkingDirectory = workingDirectory;
+            info.UseShellExecute = false;
+            info.Environment["DOTNET_STARTUP_HOOKS"] =
+                Path.Combine(root, "stubs", "VirtualPad", "bin", Configuration, "net10.0", "VirtualPad.dll");
+            info.Environment["VIRTUAL_PAD"] = presses;
+            if (delayMs != null) { info.Environment["VIRTUAL_PAD_DELAY_MS"] = delayMs; }
+            using (Process process = Process.Start(info))
+            {
+                if (!process.WaitForExit(60000))
+                {
+                    process.Kill(true);
+                    Assert.Fail(dll + " did not exit within 60 s after pressing " + presses);
+                }
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+
+#if DEBUG
+        internal const string Configuration = "Debug";
+#else
+        internal const string Configuration = "Release";
+#endif
     }
 }

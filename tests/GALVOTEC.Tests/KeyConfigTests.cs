@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -12,12 +11,6 @@ namespace GALVOTEC.Tests
     [Collection("Game")]
     public class KeyConfigTests
     {
-#if DEBUG
-        const string Configuration = "Debug";
-#else
-        const string Configuration = "Release";
-#endif
-
         /// <summary>
         /// Starts KeyConfig in a fresh &lt;tmp&gt;/KeyConfig folder, presses the given buttons on the
         /// virtual pad and waits for it to exit. Returns the lines of &lt;tmp&gt;/script/keyconfig_pad.txt,
@@ -25,30 +18,13 @@ namespace GALVOTEC.Tests
         /// </summary>
         static string[] RunKeyConfig(string presses)
         {
-            string root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "GALVOTEC.slnx")))
-                root = Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(root));
             string tmp = Path.Combine(Path.GetTempPath(), "kctest-" + Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(tmp, "KeyConfig"));
             Directory.CreateDirectory(Path.Combine(tmp, "script"));
             try
             {
-                ProcessStartInfo info = new ProcessStartInfo("dotnet");
-                info.ArgumentList.Add(Path.Combine(root, "002_GALVOTEC", "bin", Configuration, "KeyConfig", "KeyConfig.dll"));
-                info.WorkingDirectory = Path.Combine(tmp, "KeyConfig");
-                info.UseShellExecute = false;
-                info.Environment["DOTNET_STARTUP_HOOKS"] =
-                    Path.Combine(root, "stubs", "VirtualPad", "bin", Configuration, "net10.0", "VirtualPad.dll");
-                info.Environment["VIRTUAL_PAD"] = presses;
-                using (Process process = Process.Start(info))
-                {
-                    if (!process.WaitForExit(60000))
-                    {
-                        process.Kill(true);
-                        Assert.Fail("KeyConfig did not exit within 60 s after pressing " + presses);
-                    }
-                    Assert.Equal(0, process.ExitCode);
-                }
+                GameFixture.RunWithVirtualPad(Path.Combine("002_GALVOTEC", "bin", GameFixture.Configuration, "KeyConfig", "KeyConfig.dll"),
+                    Path.Combine(tmp, "KeyConfig"), presses);
                 string file = Path.Combine(tmp, "script", "keyconfig_pad.txt");
                 return File.Exists(file) ? File.ReadAllLines(file) : null;
             }

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -22,26 +21,8 @@ namespace GALVOTEC.Tests
             File.WriteAllLines(data, flags.Select(f => f == "RIGHTHAND" ? "1" : "0"));
             try
             {
-                ProcessStartInfo info = new ProcessStartInfo("dotnet");
-                info.ArgumentList.Add(Path.Combine(dir, "GALVOTEC.dll"));
-                info.WorkingDirectory = dir;
-                info.UseShellExecute = false;
-                string root = dir;
-                while (!File.Exists(Path.Combine(root, "GALVOTEC.slnx")))
-                    root = Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(root));
-                info.Environment["DOTNET_STARTUP_HOOKS"] = Path.Combine(root, "stubs/VirtualPad/bin", Path.GetFileName(Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(dir))), "net10.0/VirtualPad.dll");
                 // Start loads the save onto the save point, Up there saves, Back quits.
-                info.Environment["VIRTUAL_PAD"] = "Start DPadDown DPadUp Back";
-                info.Environment["VIRTUAL_PAD_DELAY_MS"] = "4000";
-                using (Process process = Process.Start(info))
-                {
-                    if (!process.WaitForExit(60000))
-                    {
-                        process.Kill(true);
-                        Assert.Fail("the game did not quit on pad Back");
-                    }
-                    Assert.Equal(0, process.ExitCode);
-                }
+                GameFixture.RunWithVirtualPad(Path.Combine(dir, "GALVOTEC.dll"), dir, "Start DPadDown DPadUp Back", "4000");
                 Assert.Equal("1", File.ReadAllLines(data)[a01]);
             }
             finally
