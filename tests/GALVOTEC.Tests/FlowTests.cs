@@ -75,6 +75,7 @@ namespace GALVOTEC.Tests
             Assert.Equal("A01", EventManager.CurrentEventScriptName);
             Assert.False(Flags.FlagDict["RIGHTFOOT"]);
             Assert.True(Flags.FlagDict["RIGHTHAND"]);
+            Assert.True(Game1.DrawGauge);
             game.Frames(60);
             Assert.Equal(500, Player.Pos.X, 0);
             Assert.NotNull(Player.Follow);

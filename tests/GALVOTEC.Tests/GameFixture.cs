@@ -60,6 +60,8 @@ namespace GALVOTEC.Tests
                 ImgManager.GetTexture(name);
             }
             ClearEventQueues();
+            // A new process starts without the life gauge; only the scripts turn it on.
+            Game1.DrawGauge = false;
             Flags.Initialize();
             KeyManager.Initialize();
             Scenes.ChangeScene("Game");
