@@ -207,6 +207,50 @@ namespace GALVOTEC.Tests
         }
 
         [Fact]
+        public void B01HalvesAreJoinedThroughThePool()
+        {
+            foreach (string part in new[] { "LEFTHAND", "RIGHTFOOT", "LEFTFOOT", "BODY" }) { Flags.FlagDict[part] = true; }
+            Player.SetState(PlayerState.All);
+            EnterAt("B01", 880, 636);
+            System.Action<KeyName, System.Func<bool>> holdUntil = (key, done) =>
+            {
+                for (int i = 0; i < 300 && !done(); i++) { game.FramesHolding(1, key); }
+            };
+
+            // Into the pool, onto the step by its right wall, and up to the right half.
+            holdUntil(KeyName.keyRight, () => Player.Pos.Y == 900 && Player.Pos.X == 1180);
+            game.FramesHolding(1, KeyName.keyB);
+            RunUntil(() => Player.Follow != null, 40);
+            Assert.Equal(800, Player.Pos.Y);
+            game.FramesHolding(1, KeyName.keyB);
+            holdUntil(KeyName.keyRight, () => Player.Pos.Y == 700);
+
+            // The block pushed into the pit holds the switch down, so the shutter stays open.
+            Block block = TokenManager.BlockList.Single();
+            Shutter shutter = TokenManager.ActuatorList.OfType<Shutter>().Single();
+            float closed = shutter.Pos.Y;
+            holdUntil(KeyName.keyRight, () => block.Pos.Y == 740);
+            game.Frames(80);
+            Assert.True(shutter.Pos.Y < closed - 250);
+            game.FramesHolding(1, KeyName.keyB);
+            holdUntil(KeyName.keyRight, () => Flags.FlagDict["KEYB_B01"]);
+            Assert.True(Flags.FlagDict["ROCKETPUNCH"]);
+
+            // Back over the block and the step, and up the pool's left wall to the key plate.
+            game.Frames(60);
+            holdUntil(KeyName.keyLeft, () => Player.Pos.X < 1600);
+            game.FramesHolding(1, KeyName.keyB);
+            holdUntil(KeyName.keyLeft, () => Player.Pos.X == 960);
+            game.FramesHolding(1, KeyName.keyB);
+            holdUntil(KeyName.keyUp, () => Player.Pos.Y == 676);
+            game.FramesHolding(1, KeyName.keyB);
+            RunUntil(() => Player.Follow != null, 20);
+            game.FramesHolding(1, KeyName.keyB);
+            holdUntil(KeyName.keyLeft, () => Player.Pos.Y == 636);
+            Assert.True(Player.Pos.X < 940);
+        }
+
+        [Fact]
         public void DoorsPlaceThePlayerBesideTheDestination()
         {
             HandOnly();
