@@ -44,6 +44,11 @@ namespace GALVOTEC.Tests
             for (int i = 0; i < max && !done(); i++) { game.Frames(1); }
         }
 
+        private void HoldUntil(KeyName key, System.Func<bool> done, int max)
+        {
+            for (int i = 0; i < max && !done(); i++) { game.FramesHolding(1, key); }
+        }
+
         [Fact]
         public void EveryMapKeywordBuildsItsObject()
         {
@@ -212,41 +217,36 @@ namespace GALVOTEC.Tests
             foreach (string part in new[] { "LEFTHAND", "RIGHTFOOT", "LEFTFOOT", "BODY" }) { Flags.FlagDict[part] = true; }
             Player.SetState(PlayerState.All);
             EnterAt("B01", 880, 636);
-            System.Action<KeyName, System.Func<bool>> holdUntil = (key, done) =>
-            {
-                for (int i = 0; i < 300 && !done(); i++) { game.FramesHolding(1, key); }
-            };
-
             // Into the pool, onto the step by its right wall, and up to the right half.
-            holdUntil(KeyName.keyRight, () => Player.Pos.Y == 900 && Player.Pos.X == 1180);
+            HoldUntil(KeyName.keyRight, () => Player.Pos.Y == 900 && Player.Pos.X == 1180, 300);
             game.FramesHolding(1, KeyName.keyB);
             RunUntil(() => Player.Follow != null, 40);
             Assert.Equal(800, Player.Pos.Y);
             game.FramesHolding(1, KeyName.keyB);
-            holdUntil(KeyName.keyRight, () => Player.Pos.Y == 700);
+            HoldUntil(KeyName.keyRight, () => Player.Pos.Y == 700, 300);
 
             // The block pushed into the pit holds the switch down, so the shutter stays open.
             Block block = TokenManager.BlockList.Single();
             Shutter shutter = TokenManager.ActuatorList.OfType<Shutter>().Single();
             float closed = shutter.Pos.Y;
-            holdUntil(KeyName.keyRight, () => block.Pos.Y == 740);
+            HoldUntil(KeyName.keyRight, () => block.Pos.Y == 740, 300);
             game.Frames(80);
             Assert.True(shutter.Pos.Y < closed - 250);
             game.FramesHolding(1, KeyName.keyB);
-            holdUntil(KeyName.keyRight, () => Flags.FlagDict["KEYB_B01"]);
+            HoldUntil(KeyName.keyRight, () => Flags.FlagDict["KEYB_B01"], 300);
             Assert.True(Flags.FlagDict["ROCKETPUNCH"]);
 
             // Back over the block and the step, and up the pool's left wall to the key plate.
             game.Frames(60);
-            holdUntil(KeyName.keyLeft, () => Player.Pos.X < 1600);
+            HoldUntil(KeyName.keyLeft, () => Player.Pos.X < 1600, 300);
             game.FramesHolding(1, KeyName.keyB);
-            holdUntil(KeyName.keyLeft, () => Player.Pos.X == 960);
+            HoldUntil(KeyName.keyLeft, () => Player.Pos.X == 960, 300);
             game.FramesHolding(1, KeyName.keyB);
-            holdUntil(KeyName.keyUp, () => Player.Pos.Y == 676);
+            HoldUntil(KeyName.keyUp, () => Player.Pos.Y == 676, 300);
             game.FramesHolding(1, KeyName.keyB);
             RunUntil(() => Player.Follow != null, 20);
             game.FramesHolding(1, KeyName.keyB);
-            holdUntil(KeyName.keyLeft, () => Player.Pos.Y == 636);
+            HoldUntil(KeyName.keyLeft, () => Player.Pos.Y == 636, 300);
             Assert.True(Player.Pos.X < 940);
         }
 
@@ -257,12 +257,12 @@ namespace GALVOTEC.Tests
             // Side exits: arrive just inside the other map's door line, on the floor.
             // (The arrival frame still moves the player by its walking speed.)
             EnterAt("A01", 2340, 700);
-            for (int i = 0; i < 10 && GameFixture.QueuedEvents("TOA02") == 0; i++) { game.FramesHolding(1, KeyName.keyRight); }
+            HoldUntil(KeyName.keyRight, () => GameFixture.QueuedEvents("TOA02") > 0, 10);
             game.Frames(1);
             Assert.Equal("A02", EventManager.CurrentEventScriptName);
             Assert.InRange(Player.Pos.X, 40, 44);
             Assert.Equal(700, Player.Pos.Y, 0);
-            for (int i = 0; i < 10 && GameFixture.QueuedEvents("TOA01") == 0; i++) { game.FramesHolding(1, KeyName.keyLeft); }
+            HoldUntil(KeyName.keyLeft, () => GameFixture.QueuedEvents("TOA01") > 0, 10);
             game.Frames(1);
             Assert.Equal("A01", EventManager.CurrentEventScriptName);
             Assert.InRange(Player.Pos.X, 2356, 2360);
@@ -288,7 +288,7 @@ namespace GALVOTEC.Tests
         {
             HandOnly();
             EnterAt("A02", 1480, 500);
-            for (int i = 0; i < 30 && !KeyManager.LockFlag; i++) { game.FramesHolding(1, KeyName.keyRight); }
+            HoldUntil(KeyName.keyRight, () => KeyManager.LockFlag, 30);
             Assert.True(KeyManager.LockFlag);
             Assert.Equal(1, GameFixture.QueuedEvents("HOLE"));
             game.Frames(20);
