@@ -67,6 +67,7 @@ namespace GALVOTEC
                     }
                 }
             }
+            sr.Close();
         }
     }
 }

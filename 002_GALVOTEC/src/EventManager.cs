@@ -113,11 +113,9 @@ namespace GALVOTEC
 
                     each.Index = index;
 
-                    // The post-increment advances the cursor to the next line. The test uses the
-                    // old value, so finishing the last line (Count-1) does not yet release the
-                    // queue. The next pass then indexes Count and throws, unless scripts end
-                    // events with "return". Only "return" at the current line releases reliably.
-                    if (CurrentScript.EventDict[each.ID][each.Index][0] == "return" || each.Index++ >=  CurrentScript.EventDict[each.ID].Count)
+                    // The pre-increment advances the cursor to the next line and tests the new
+                    // value, so a "return" line or the end of the event's lines releases the queue.
+                    if (CurrentScript.EventDict[each.ID][each.Index][0] == "return" || ++each.Index >=  CurrentScript.EventDict[each.ID].Count)
                     {
                         if (each.ID != "INIT")
                         {
@@ -130,6 +128,11 @@ namespace GALVOTEC
                         break;
                     }
 
+                }
+                // No other queue runs a line on the old map once a "loadevent" has been read.
+                if (LoadEventQueue != null)
+                {
+                    break;
                 }
             }
             if (LoadEventQueue != null)
@@ -1185,7 +1188,7 @@ namespace GALVOTEC
             // Skip forward to the matching branch point: i counts open if/fileexist blocks, nested
             // ones raise it, endif lowers it, and an else ends the skip only at depth 1 (the else
             // of this block). On return index points at that else or endif, and ProcessEvent's
-            // post-increment steps past it. Running off the list without a match throws.
+            // increment steps past it. Running off the list without a match throws.
             int i = 1;
             while (i != 0)
             {
@@ -1230,14 +1233,6 @@ namespace GALVOTEC
             //statementの最初と最後に()があったら外す
             //もう一回EVALUATEに渡して判定する。
 
-            if (statement[0] == '(' && statement[statement.Length - 1] == ')')
-            {
-                // Only one pair of outer parentheses is removed per call. "(A)&&(B)" also starts
-                // and ends with a parenthesis and becomes "A)&&(B"; depth then goes negative at
-                // the first ')' and no top-level operator is found.
-                statement = statement.Substring(1, statement.Length - 2);
-            }
-
             int position = 0;
             int depth = 0;
             for (int i = 0; i < statement.Length; i++)
@@ -1278,6 +1273,12 @@ namespace GALVOTEC
             // told apart from no operator, so a leading "&&" is treated as a bare flag name.
             if (position == 0)
             {
+                // Outer parentheses are removed only here, where no top-level operator was found,
+                // so "(A)&&(B)" is split at its operator and "(A&&B)" is evaluated as "A&&B".
+                if (statement[0] == '(' && statement[statement.Length - 1] == ')')
+                {
+                    return EvaluateIfStatement(statement.Substring(1, statement.Length - 2));
+                }
                 if (statement[0] == '!')
                 {
                     // A leading '!' negates the rest, so "!!A" recurses twice and evaluates as A.

@@ -103,6 +103,7 @@ namespace GALVOTEC
                 // break if script is over
                 if (sr.EndOfStream) break;
             }
+            sr.Close();
         }
     }
 }

@@ -40,6 +40,7 @@ namespace GALVOTEC
                 // false. A duplicate name throws.
                 FlagDict.Add(data[0], false);
             }
+            sr.Close();
         }
 
         /// <summary>

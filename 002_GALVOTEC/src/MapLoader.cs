@@ -561,6 +561,7 @@ namespace GALVOTEC
 
             }
 
+            sr.Close();
         }
     }
 }

@@ -45,6 +45,7 @@ namespace GALVOTEC
         {
             BGMPlayer1.Rootine();
             BGMPlayer2.Rootine();
+            SEPlayer.Rootine();
         }
         public static void ResumeBGM()
         {
@@ -68,7 +69,7 @@ namespace GALVOTEC
         private AudioCategory audioCategory;
         private Cue cue;
         /// <summary>
-        /// Fade length in frames; 0 means no fade, so the volume is left as it is.
+        /// Fade length in frames; 0 means no fade, so PlayBGM starts the track at full volume.
         /// </summary>
         private int fadeFrame; //trans時はfade、-1なら常にvol1
         private int passedFrame; //trans時は経過
@@ -141,6 +142,8 @@ namespace GALVOTEC
             // Converts milliseconds to frames, e.g. 500 ms at an FPS of 60 gives 30 frames.
             fadeFrame = (int)((float)milisecond / 1000 * Constants.ConstDict["FPS"]);
             passedFrame = 0;
+            // An earlier fade-out may have left the volume low; a fade-in starts from silence.
+            audioCategory.SetVolume(fadeFrame == 0 ? 1.0f : 0.0f);
         }
         public void StopBGM(int milisecond)
         {

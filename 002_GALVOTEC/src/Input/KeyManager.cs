@@ -347,12 +347,12 @@ namespace GALVOTEC.Input
             }
 
             // Start is fixed to Space and pad Start and is not configurable. When SuppressPause is
-            // set it was already counted above, so it rises by 2 in that frame.
-            if (keyState.IsKeyDown(Keys.Space) || IsPadButtonPressed(padState, PadButton.Start))
+            // set it was already counted above, so it is not counted again here.
+            if (!SuppressPause && (keyState.IsKeyDown(Keys.Space) || IsPadButtonPressed(padState, PadButton.Start)))
             {
                 KeyState[KeyName.keyStart]++;
             }
-            else
+            else if (!SuppressPause)
             {
                 KeyState[KeyName.keyStart] = 0;
             }
@@ -372,13 +372,15 @@ namespace GALVOTEC.Input
             }
             if (keyState.IsKeyDown(KeyDefine[KeyName.keyL]) || IsPadButtonPressed(padState, KeyDefinePad[KeyName.keyL]))
             {
-                // Each early return leaves the other counter as it was, but the L-and-R and L-only
-                // branches rule out overlap here.
+                // The other counter is reset before each early return, so a released key never
+                // keeps counting as held.
+                KeyState[KeyName.keyR] = 0;
                 KeyState[KeyName.keyL]++;
                 return;
             }
             else if (keyState.IsKeyDown(KeyDefine[KeyName.keyR]) || IsPadButtonPressed(padState, KeyDefinePad[KeyName.keyR]))
             {
+                KeyState[KeyName.keyL] = 0;
                 KeyState[KeyName.keyR]++;
                 return;
             }

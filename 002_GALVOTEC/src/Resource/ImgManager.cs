@@ -346,13 +346,14 @@ namespace GALVOTEC.Resource
             // Disposing a name that is absent, or already disposed and removed, does nothing.
             if (Texture.ContainsKey(name))
             {
-                // Disposed before removal while the dictionary still holds the reference. Keys
-                // sharing an asset, such as the blank player poses, hold the same object, so they
-                // are disposed too, even though their entries stay in place.
-                Texture[name].Dispose();
+                Texture2D texture = Texture[name];
                 // Once removed, a later GetTexture for this name loads again through the fallback
                 // path, not through the path used when it was first loaded.
                 Texture.Remove(name);
+                // Keys sharing an asset, such as the blank player poses, hold the same object, so
+                // it is disposed only when no key holds it. Unloading it from the content manager
+                // disposes it and lets a later load read the asset again.
+                if (!Texture.ContainsValue(texture)) GameToken.Content.UnloadAsset(texture.Name);
             }
         }
 

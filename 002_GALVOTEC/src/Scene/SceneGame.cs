@@ -475,6 +475,8 @@ namespace GALVOTEC.Scene
 
                                 Vector2 detectPos = CalcDamageEffectPos(attack, element);
                                 TokenManager.ParticleList.AddLast(new DamgeEffect(detectPos.X, detectPos.Y));
+                                // One swing hits an enemy once, however many of its boxes overlap.
+                                break;
                             }
                         }
                     }

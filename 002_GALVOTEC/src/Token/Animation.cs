@@ -97,7 +97,8 @@ namespace GALVOTEC.Token
                     node = node.Next;
                 }
                 node = FrameList.Last;
-                while (node != FrameList.First)
+                // The walk back ends on the first frame, shown again before the next cycle.
+                while (node != null)
                 {
                     if (node.Value.Time > timepassed) { return node.Value.No; }
                     timepassed -= node.Value.Time;
@@ -111,8 +112,8 @@ namespace GALVOTEC.Token
         {
             if (in_loopnum == -1) { return false; }
             int animetime = 0;
-            // Sums every frame but the last, so the length differs from LoopTime.
-            for (LinkedListNode<Frame> node = FrameList.First; node != FrameList.Last; node = node.Next)
+            // Sums every frame, the loop's length.
+            for (LinkedListNode<Frame> node = FrameList.First; node != null; node = node.Next)
             {
                 animetime += node.Value.Time;
             }

@@ -77,9 +77,10 @@ namespace GALVOTEC.Token
                 iro.A = (IsFadeIn) ? (byte)(255f * FadePassedFrame / FadeWaitFrame) : (byte)(255 - 255f * FadePassedFrame / FadeWaitFrame);
             }
             float drawangle = (float)(Angle / 180f * Math.PI);
-            // Stun gray is applied after slow green, so it wins when both hold.
-            if (StatusSlow) { iro = Color.Green; }
-            if (StunTime > 0) { iro = Color.Gray; }
+            // Stun gray is applied after slow green, so it wins when both hold; the fade's alpha
+            // is kept.
+            if (StatusSlow) { iro = new Color(Color.Green, iro.A); }
+            if (StunTime > 0) { iro = new Color(Color.Gray, iro.A); }
             if (this.CurrentAnime != null)
             {
                 int index = CurrentAnime.CalcFrameNum(ElapsedFrame, LoopNum);

@@ -190,12 +190,12 @@ namespace GALVOTEC.Token
                 AttackList.Clear();
 
                 int sign = IsFacingRight ? 1 : -1;
-                // Offset of a box at distance √(70²+49²) ≈ 85.4 and angle atan(0.7) ≈ 35°, scaled
-                // by cos(Angle + 35°) for both X and Y. Angle is passed in degrees here, unlike
-                // Rotate, which converts.
+                // Offset of a box at distance √(70²+49²) ≈ 85.4 and angle atan(0.7) ≈ 35°, turned
+                // by Angle: cos(Angle + 35°) for X and sin(Angle + 35°) for Y. Angle is converted
+                // to radians, as in Rotate.
                 AttackList.AddLast(new Attack(sign * 
-                    (float)Math.Abs(Math.Sqrt(70 * 70 + 49 * 49) * Math.Cos(Angle + Math.Atan(0.7))), 
-                    (float)Math.Abs(Math.Sqrt(70 * 70 + 49 * 49) * Math.Cos(Angle + Math.Atan(0.7))),
+                    (float)Math.Abs(Math.Sqrt(70 * 70 + 49 * 49) * Math.Cos(Math.PI * Angle / 180 + Math.Atan(0.7))), 
+                    (float)Math.Abs(Math.Sqrt(70 * 70 + 49 * 49) * Math.Sin(Math.PI * Angle / 180 + Math.Atan(0.7))),
                     74, 74, (int)Constants.ConstDict["CAGE_ATTACK_DAMAGE"], this));
             }
 

@@ -191,7 +191,12 @@ namespace GALVOTEC.Token
         public void SetTargetPos(EventQueue queue, Vector2 target, float speed)
         {
             Queue = queue;
-            TargetPos = target;
+            // The target goes through the same clamp as Pos, so a target beyond a map edge is
+            // reached where the camera stops.
+            Vector2 current = Pos;
+            Pos = target;
+            TargetPos = Pos;
+            Pos = current;
             Speed = speed;
             TracePlayerMode = false;
         }

@@ -59,6 +59,8 @@ namespace GALVOTEC.Token
                 // advanced further.
                 if (PassedFrame == WaitFrame)
                 {
+                    // The final alpha is set here too, for an order shorter than one frame.
+                    Alpha = GetDark ? (byte)Constants.ConstDict["DARK_ALPHA"] : 0;
                     if (d != null)
                     {
                         EventManager.GoSign(d.ID);

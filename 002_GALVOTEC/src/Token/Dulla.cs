@@ -274,6 +274,7 @@ namespace GALVOTEC.Token
             V = new Vector2(0f, 0f);
             TokenManager.TriggerList.AddLast(new Invisible(MapLoader.MapSize.X, 0f, 0, (int)MapLoader.MapSize.Y - 64, "Right"));
             TokenManager.PlateList.Remove(RightPlate);
+            if (ChargeEffect != null) { ChargeEffect.Die(); ChargeEffect = null; }
         }
 
         #region State
@@ -674,6 +675,7 @@ namespace GALVOTEC.Token
                 }
                 AttackDefinition.Add(Convert.ToInt16(rectOrderList[0]), atkList);
             }
+            sr.Close();
         }
 
         private void RefreshAttack()

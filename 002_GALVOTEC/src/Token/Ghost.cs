@@ -184,10 +184,10 @@ namespace GALVOTEC.Token
 
             int theta=0;
             // With GHOST_THETA 60: theta is 0..59, which becomes 150..209 when the player faces
-            // right (a point to the left) and -30..29 when facing left (a point to the right).
+            // left (a point to the left) and -30..29 when facing right (a point to the right).
             theta = rnd.Next((int)Constants.ConstDict["GHOST_THETA"]);
 
-            if (TokenManager.Player.IsFacingRight)
+            if (!TokenManager.Player.IsFacingRight)
                 theta += 180 - (int)Constants.ConstDict["GHOST_THETA"] / 2;
             else
                 theta -= (int)Constants.ConstDict["GHOST_THETA"] / 2;

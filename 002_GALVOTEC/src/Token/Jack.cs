@@ -367,9 +367,9 @@ namespace GALVOTEC.Token
                 this.relV = sign * Constants.ConstDict["JACK_WALK_SPEED"];
             }
             DetectRoute();
-            // Notices when a route exists that is shorter than the notice range. RouteLength is in
-            // cells, so it is multiplied by 64.
-            if (RouteLength > 0 && RouteLength * 64 < Constants.ConstDict["JACK_NOTICE_RANGE"])
+            // Notices when a route exists (0 in the player's own cell) that is shorter than the
+            // notice range. RouteLength is in cells, so it is multiplied by 64.
+            if (RouteLength >= 0 && RouteLength * 64 < Constants.ConstDict["JACK_NOTICE_RANGE"])
             {
                 State = JackState.Notice;
                 SetAnime("NOTICE", 1);

@@ -79,7 +79,7 @@ namespace GALVOTEC.Token
         private void CheckPlayerInRange()
         {
             // Hysteresis: chasing starts within NORMAL_SENSING_Y but gives up only at
-            // NORMAL_FOLLOWING_Y. Both transitions reset the timer.
+            // NORMAL_FOLLOWING_Y. Both transitions reset the timer and stop a step under way.
             if (mIsInRange)
             {
                 // 諦め
@@ -87,6 +87,7 @@ namespace GALVOTEC.Token
                 Math.Abs((TokenManager.Player.Pos - Pos).Y) >= Constants.ConstDict["NORMAL_FOLLOWING_Y"])
                 {
                     mTimer = 0;
+                    relV = 0;
                     mIsInRange = false;
                 }
 
@@ -98,6 +99,7 @@ namespace GALVOTEC.Token
                 Math.Abs((TokenManager.Player.Pos - Pos).Y) < Constants.ConstDict["NORMAL_SENSING_Y"])
                 {
                     mTimer = 0;
+                    relV = 0;
                     mIsInRange = true;
                 }
             }

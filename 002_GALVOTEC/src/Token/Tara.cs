@@ -322,8 +322,8 @@ namespace GALVOTEC.Token {
         void ShotStay() {
             float WaitSec = (IsDying) ? Constants.ConstDict["TARA_SHOT_INTERVAL_DYING"] : Constants.ConstDict["TARA_SHOT_INTERVAL"];
             // Once the round's shot count is reached, dying leads to a web volley, otherwise to
-            // Back.
-            if (ShotCount == ShotCountMax) {
+            // Back. The count may already be past a maximum that fell with the boss's life.
+            if (ShotCount >= ShotCountMax) {
                 ShotCount = 0;
                 if (IsDying) {
                     SetState(TaraState.DyingShot);
@@ -412,7 +412,7 @@ namespace GALVOTEC.Token {
         }
         public override bool Collision(Actor actor) {
             // In the background states the body is treated as a circle of radius 80 around Pos.
-            if (State == TaraState.Forward || State == TaraState.ShotStay || State == TaraState.Shot || State == TaraState.Back) {
+            if (State == TaraState.Forward || State == TaraState.ShotStay || State == TaraState.Shot || State == TaraState.DyingShot || State == TaraState.Back) {
                 float r = 80;
                 Vector2 pa = new Vector2(actor.Pos.X, actor.Pos.Y - actor.Size.Y / 2);
                 Vector2 pos = Pos;
@@ -427,7 +427,7 @@ namespace GALVOTEC.Token {
             else return base.Collision(actor);
         }
         public override bool Collision(Attack attack) {
-            if (State == TaraState.Forward || State == TaraState.ShotStay || State == TaraState.Shot || State == TaraState.Back) {
+            if (State == TaraState.Forward || State == TaraState.ShotStay || State == TaraState.Shot || State == TaraState.DyingShot || State == TaraState.Back) {
                 float r = 80;
                 Vector2 pa = new Vector2((attack.Owner.Pos + attack.PosRelative).X, (attack.Owner.Pos + attack.PosRelative).Y - attack.Size.Y / 2);
                 Vector2 pos = Pos;

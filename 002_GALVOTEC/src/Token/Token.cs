@@ -87,6 +87,7 @@ namespace GALVOTEC.Token
         public float OrderedMoveSpeed;
 
         protected EventQueue d;
+        protected EventQueue FadeQueue;
 
         #endregion
 
@@ -293,8 +294,8 @@ namespace GALVOTEC.Token
                     this.V = new Vector2(0,0);
                     this.HasMoveOrder = false;
 
-                    // Move and fade orders share the same queue field d. Whichever order finishes
-                    // first sends the signal and clears d, so the other one signals nothing.
+                    // Move orders keep their queue in d and fade orders in FadeQueue, so each
+                    // order signals its own queue when it finishes.
                     if(this.d != null)
                     {
                         EventManager.GoSign(d.ID);
@@ -320,10 +321,10 @@ namespace GALVOTEC.Token
               {
                 this.HasFadeOrder = false;
 
-                if (d != null)
+                if (FadeQueue != null)
                 {
-                  EventManager.GoSign(d.ID);
-                  d = null;
+                  EventManager.GoSign(FadeQueue.ID);
+                  FadeQueue = null;
                 }
 
                 // Only a fade-out kills the token. A fade-in leaves it alive at full opacity.
@@ -476,7 +477,7 @@ namespace GALVOTEC.Token
 
         public void SetFade(EventQueue queue, int milisecond, bool fadein)
         {
-          this.d = queue;
+          this.FadeQueue = queue;
           // Milliseconds are converted to whole frames, rounded down. For example, 500 ms at 60
           // FPS gives 30 frames.
           this.FadeWaitFrame = (int)(milisecond / 1000f * Constants.ConstDict["FPS"]);

@@ -71,8 +71,7 @@ namespace GALVOTEC.Token {
                     // parallel plate, but only plates with Vec.X > 0 reach here, so a vertical ray
                     // never runs parallel.
                     float t = SceneGame.Cross(a,v) / SceneGame.Cross(vec,v);
-                    if (t > 0 && param > t) { param = t; }
-                    target = plate;
+                    if (t > 0 && param > t) { param = t; target = plate; }
                 }
             }
             return target;
@@ -659,10 +658,10 @@ namespace GALVOTEC.Token {
                 byte tmp=(byte)(255*TokenManager.Thunder.PassedRate);
                 color = new Color(tmp,tmp,tmp);
             } else if (HasFadeOrder) { color.A = IsFadeIn ? (byte)(255f * FadePassedFrame / FadeWaitFrame) : (byte)(255f - (255f * FadePassedFrame / FadeWaitFrame)); }
-            // Stun grey overrides slow green, which overrides the thunder and fade colours.
-            // Invincibility then sets alpha to 150, on top of any of these.
-            if (StatusSlow){ color = Color.Green; }
-            if (mStunTime > 0) { color = Color.Gray; }
+            // Stun grey overrides slow green, which overrides the thunder colour; the fade's alpha
+            // is kept. Invincibility then sets alpha to 150, on top of any of these.
+            if (StatusSlow){ color = new Color(Color.Green, color.A); }
+            if (mStunTime > 0) { color = new Color(Color.Gray, color.A); }
             #region Animationによる描画
             if (CurrentAnime != null) {              
                 int frame_num = CurrentAnime.CalcFrameNum(ElapsedFrame, LoopNum);
