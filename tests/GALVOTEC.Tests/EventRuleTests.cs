@@ -64,6 +64,7 @@ namespace GALVOTEC.Tests
             // One precedence, grouped to the right: A02&&A03||A01 is A02&&(A03||A01).
             Assert.False(eval("A02&&A03||A01"));
             Assert.True(eval("(A02||A01)&&!A03"));
+            Assert.True(eval("(A01)&&(!A02)"));
         }
 
         [Fact]
@@ -75,6 +76,32 @@ namespace GALVOTEC.Tests
             game.Frames(10);
             Assert.True(Flags.FlagDict["A02"]);
             Assert.Equal(0, GameFixture.QueuedEvents("PARK"));
+
+            // A camera target beyond the map's edge is reached where the camera stops.
+            Run("CAMEDGE");
+            game.Frames(60);
+            Assert.Equal(0, GameFixture.QueuedEvents("CAMEDGE"));
+
+            // A fade ordered during a move leaves the move's queue to be signalled.
+            Run("MOVE");
+            Run("FADE");
+            game.Frames(30);
+            Assert.Equal(0, GameFixture.QueuedEvents("MOVE"));
+        }
+
+        [Fact]
+        public void AnEventEndsAtItsLastLineAndALoadeventStopsTheOtherQueues()
+        {
+            Run("NORETURN");
+            Assert.True(Flags.FlagDict["A03"]);
+            Assert.Equal(0, GameFixture.QueuedEvents("NORETURN"));
+
+            // A queue behind a loadevent runs no line on the map being left.
+            Flags.FlagDict["A03"] = false;
+            EventManager.InputQueue("GOV");
+            EventManager.InputQueue("NORETURN");
+            EventManager.ProcessEvent();
+            Assert.False(Flags.FlagDict["A03"]);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GALVOTEC.Input;
 using GALVOTEC.Resource;
 using GALVOTEC.Token;
@@ -53,6 +54,8 @@ namespace GALVOTEC.Tests
             WalkTo(2400);
             Assert.Equal("A01", EventManager.CurrentEventScriptName);
             Assert.False(ImgManager.Texture.ContainsKey(ImgName.op_house));
+            // A disposed image is read again when it is asked for.
+            Assert.False(ImgManager.GetTexture(ImgName.op_house).IsDisposed);
         }
 
         [Fact]
@@ -132,6 +135,24 @@ namespace GALVOTEC.Tests
                 }
             }
             SoundManager.PlaySE("player_charge").Stop(Microsoft.Xna.Framework.Audio.AudioStopOptions.Immediate);
+
+            // A track started without a fade, on the player that faded out before, is at full volume.
+            SoundManager.PlayBGM("bgm_field", 0);
+            SoundManager.StopBGM(100);
+            for (int i = 0; i < 10; i++) { SoundManager.Rootine(); }
+            SoundManager.PlayBGM("bgm_field", 0);
+            SoundManager.PlayBGM("bgm_field", 0);
+            Assert.Equal(1f, BGMVolume());
+        }
+
+        // The volume of the BGM player now in use, as its XACT category holds it.
+        private static float BGMVolume()
+        {
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+            bool one = (bool)typeof(SoundManager).GetField("IsUsingPlayer1", flags).GetValue(null);
+            object player = typeof(SoundManager).GetField(one ? "BGMPlayer1" : "BGMPlayer2", flags).GetValue(null);
+            object category = player.GetType().GetField("audioCategory", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(player);
+            return ((float[])category.GetType().GetField("_volume", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(category))[0];
         }
 
         [Fact]
@@ -177,6 +198,25 @@ namespace GALVOTEC.Tests
             Assert.True(KeyManager.KeyState[KeyName.keyRight] > 0);
             Assert.True(KeyManager.KeyState[KeyName.keyB] > 0);
             Assert.Null(Player.Follow);
+
+            // A change key let go as the other one is pressed reads as released.
+            GameFixture.Keyboard(Keys.S, true);
+            game.Game.RunOneFrame();
+            GameFixture.Keyboard(Keys.S, false);
+            GameFixture.Keyboard(Keys.A, true);
+            game.Game.RunOneFrame();
+            GameFixture.Keyboard(Keys.A, false);
+            Assert.Equal(0, KeyManager.KeyState[KeyName.keyR]);
+
+            // Start counts once a frame while the start button is awaited, too.
+            KeyManager.InputUnlockForStart("NONE");
+            GameFixture.Keyboard(Keys.Space, true);
+            game.Game.RunOneFrame();
+            GameFixture.Keyboard(Keys.Space, false);
+            Assert.Equal(1, KeyManager.KeyState[KeyName.keyStart]);
+            KeyManager.InputUnlock();
+            Press(Keys.Space);
+            Assert.False(MapControler.IsMapMode);
         }
 
         private void Press(Keys key)

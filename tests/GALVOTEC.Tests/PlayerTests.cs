@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using GALVOTEC.Input;
@@ -105,6 +106,15 @@ namespace GALVOTEC.Tests
             SetParts(true, false, false, false);
             Player.SetState(PlayerState.All);
             Assert.Same(ImgManager.Texture[ImgName.player_hand_foot_20], array[2, 0]);
+        }
+
+        [Fact]
+        public void ASwingAnimationComesBackToItsFirstFrame()
+        {
+            // Frames 0, 1, 2 of 100 ms each play 0 1 2 1 0 1 2 1 ...
+            Anime swing = new Anime(new LinkedList<int>(new[] { 0, 100, 1, 100, 2, 100 }), AnimeType.Swing);
+            Assert.Equal(0, swing.CalcFrameNum(27, -1));
+            Assert.Equal(1, swing.CalcFrameNum(33, -1));
         }
 
         [Fact]

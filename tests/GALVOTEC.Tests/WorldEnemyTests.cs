@@ -120,6 +120,37 @@ namespace GALVOTEC.Tests
         }
 
         [Fact]
+        public void ASkeletonStopsItsStepWhenThePlayerLeavesItsRange()
+        {
+            EnterAt("A03", 3150, 699);
+            Skeleton skeleton = Find<Skeleton>();
+            float x = skeleton.Pos.X;
+            for (int i = 0; i < 120 && skeleton.Pos.X == x; i++) { game.Frames(1); }
+            Assert.True(skeleton.Pos.X < x);
+
+            Player.SetPosByEventScript(2900, 699);
+            game.Frames(1);
+            x = skeleton.Pos.X;
+            game.Frames(30);
+            Assert.Equal(x, skeleton.Pos.X);
+        }
+
+        [Fact]
+        public void TheCagesSwingHitboxTurnsOnItsRadius()
+        {
+            EnterAt("C01", 1495, 699);
+            Cage cage = Find<Cage>();
+            // The player stays below and in front of the cage, so it drops, chases and strikes.
+            for (int i = 0; i < 600 && cage.AttackList.Count == 0; i++)
+            {
+                Player.SetPosByEventScript(cage.Pos.X - 55, cage.Pos.Y + 150);
+                Player.Heal(100);
+                game.Frames(1);
+            }
+            Assert.Equal(Math.Sqrt(70 * 70 + 49 * 49), cage.AttackList.First.Value.PosRelative.Length(), 2);
+        }
+
+        [Fact]
         public void TaraFightsInHerArenaAndHerDeathRunsTheTaraEvent()
         {
             EnterAt("C02", 100, 1087);

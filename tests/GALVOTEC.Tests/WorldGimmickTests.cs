@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using GALVOTEC.Input;
 using GALVOTEC.Token;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace GALVOTEC.Tests
@@ -86,6 +88,11 @@ namespace GALVOTEC.Tests
             Assert.Equal(2, TokenManager.PlateList.Count(p => p.IsGrabable && p.Vec.X == 0));
             Assert.Single(TokenManager.PlateList, p => p.IsGrabable && p.Vec.X < 0);
             Assert.Equal(5, TokenManager.MapChipList.Count);
+
+            // Of several rising plates, the fall's ground water goes on the first one below it.
+            Plate slope = TokenManager.WaterFlowList.Single().Target;
+            TokenManager.GeneratePlates(new LinkedList<Plot>(new[] { new Plot(new Vector2(700, 990), false), new Plot(new Vector2(900, 950), false) }));
+            Assert.Same(slope, new WaterFlow(840, 463, "FLOW_B01").Target);
         }
 
         [Fact]
