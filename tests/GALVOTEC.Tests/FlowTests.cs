@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -134,7 +135,11 @@ namespace GALVOTEC.Tests
                     }
                 }
             }
-            SoundManager.PlaySE("player_charge").Stop(Microsoft.Xna.Framework.Audio.AudioStopOptions.Immediate);
+            // The SE engine lets go of a cue that has played to its end at the next frame.
+            Microsoft.Xna.Framework.Audio.Cue charge = SoundManager.PlaySE("player_charge");
+            for (int i = 0; i < 50 && charge.IsPlaying; i++) { System.Threading.Thread.Sleep(20); }
+            SoundManager.Rootine();
+            Assert.DoesNotContain(charge, EngineCues("SEPlayer"));
 
             // A track started without a fade, on the player that faded out before, is at full volume.
             SoundManager.PlayBGM("bgm_field", 0);
@@ -145,14 +150,23 @@ namespace GALVOTEC.Tests
             Assert.Equal(1f, BGMVolume());
         }
 
+        // A SoundManager player's field, and the XACT object fields behind it.
+        private static object Field(object owner, string name)
+        {
+            BindingFlags flags = BindingFlags.NonPublic | (owner == null ? BindingFlags.Static : BindingFlags.Instance);
+            return (owner == null ? typeof(SoundManager) : owner.GetType()).GetField(name, flags).GetValue(owner);
+        }
+
         // The volume of the BGM player now in use, as its XACT category holds it.
         private static float BGMVolume()
         {
-            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
-            bool one = (bool)typeof(SoundManager).GetField("IsUsingPlayer1", flags).GetValue(null);
-            object player = typeof(SoundManager).GetField(one ? "BGMPlayer1" : "BGMPlayer2", flags).GetValue(null);
-            object category = player.GetType().GetField("audioCategory", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(player);
-            return ((float[])category.GetType().GetField("_volume", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(category))[0];
+            object player = Field(null, (bool)Field(null, "IsUsingPlayer1") ? "BGMPlayer1" : "BGMPlayer2");
+            return ((float[])Field(Field(player, "audioCategory"), "_volume"))[0];
+        }
+
+        private static List<Microsoft.Xna.Framework.Audio.Cue> EngineCues(string player)
+        {
+            return (List<Microsoft.Xna.Framework.Audio.Cue>)Field(Field(Field(null, player), "audioEngine"), "ActiveCues");
         }
 
         [Fact]
