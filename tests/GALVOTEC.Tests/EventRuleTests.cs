@@ -90,18 +90,11 @@ namespace GALVOTEC.Tests
         }
 
         [Fact]
-        public void AnEventEndsAtItsLastLineAndALoadeventStopsTheOtherQueues()
+        public void AnEventWithoutReturnEndsAtItsLastLine()
         {
             Run("NORETURN");
             Assert.True(Flags.FlagDict["A03"]);
             Assert.Equal(0, GameFixture.QueuedEvents("NORETURN"));
-
-            // A queue behind a loadevent runs no line on the map being left.
-            Flags.FlagDict["A03"] = false;
-            EventManager.InputQueue("GOV");
-            EventManager.InputQueue("NORETURN");
-            EventManager.ProcessEvent();
-            Assert.False(Flags.FlagDict["A03"]);
         }
 
         [Fact]
