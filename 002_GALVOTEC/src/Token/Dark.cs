@@ -61,10 +61,10 @@ namespace GALVOTEC.Token
                 {
                     // The final alpha is set here too, for an order shorter than one frame.
                     Alpha = GetDark ? (byte)Constants.ConstDict["DARK_ALPHA"] : 0;
-                    if (d != null)
+                    if (OrderQueue != null)
                     {
-                        EventManager.GoSign(d.ID);
-                        d = null;
+                        EventManager.GoSign(OrderQueue.ID);
+                        OrderQueue = null;
                     }
                 }
                 else
@@ -85,7 +85,7 @@ namespace GALVOTEC.Token
         /// </summary>
         public void Order(EventQueue queue, int milisecond, bool getdark)
         {
-            d = queue;
+            OrderQueue = queue;
             WaitFrame = (int)((float)milisecond / 1000f * Constants.ConstDict["FPS"]);
             PassedFrame = 0;
             GetDark = getdark;

@@ -16,7 +16,7 @@ namespace GALVOTEC.Token
 
         public Fade(EventQueue queue, int milisecond, bool isfadein)
         {
-            d = queue;
+            OrderQueue = queue;
             // A duration under one frame gives WaitFrame 0. The division in Draw then becomes a
             // float divide by zero.
             WaitFrame = (int)((float)milisecond / 1000f * Constants.ConstDict["FPS"]);
@@ -55,10 +55,10 @@ namespace GALVOTEC.Token
         {
             if (PassedFrame == WaitFrame)
             {
-                if (d != null)
+                if (OrderQueue != null)
                 {
-                    EventManager.GoSign(d.ID);
-                    d = null;
+                    EventManager.GoSign(OrderQueue.ID);
+                    OrderQueue = null;
                 }
                 Die();
             }

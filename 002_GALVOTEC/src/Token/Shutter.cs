@@ -116,7 +116,7 @@ namespace GALVOTEC.Token
         /// </summary>
         public override void Run(EventQueue queue)
         {
-            d = queue;
+            OrderQueue = queue;
             if (DesiredPos == DefaultPos)
             {
                 // A height of exactly 40 is taken to mean a horizontal shutter. This breaks if a
@@ -148,12 +148,12 @@ namespace GALVOTEC.Token
             {
                 StopSoundCue();
                 speed = (DesiredPos - Pos).Length();
-                // The sign is sent once, and d is cleared so later frames at rest do not signal
+                // The sign is sent once, and OrderQueue is cleared so later frames at rest do not signal
                 // again.
-                if (d != null)
+                if (OrderQueue != null)
                 {
-                    EventManager.GoSign(d.ID);
-                    d = null;
+                    EventManager.GoSign(OrderQueue.ID);
+                    OrderQueue = null;
                 }
             }
             // Motion is on one axis only. When already at the target, the X branch gives a

@@ -86,7 +86,7 @@ namespace GALVOTEC.Token
         public Vector2 OrderedPos;
         public float OrderedMoveSpeed;
 
-        protected EventQueue d;
+        protected EventQueue OrderQueue;
         protected EventQueue FadeQueue;
 
         #endregion
@@ -294,12 +294,12 @@ namespace GALVOTEC.Token
                     this.V = new Vector2(0,0);
                     this.HasMoveOrder = false;
 
-                    // Move orders keep their queue in d and fade orders in FadeQueue, so each
+                    // Move orders keep their queue in OrderQueue and fade orders in FadeQueue, so each
                     // order signals its own queue when it finishes.
-                    if(this.d != null)
+                    if(this.OrderQueue != null)
                     {
-                        EventManager.GoSign(d.ID);
-                        this.d = null;
+                        EventManager.GoSign(OrderQueue.ID);
+                        this.OrderQueue = null;
                     }
                     return;
                 }
@@ -459,7 +459,7 @@ namespace GALVOTEC.Token
 
         public void SetMoveOrder(EventQueue queue, Vector2 relvec, float speed)
         {
-            this.d = queue;
+            this.OrderQueue = queue;
             // The target is relative to the position at call time, not to OrderedPos from an
             // earlier order.
             this.OrderedPos = this.Pos + relvec;
@@ -469,7 +469,7 @@ namespace GALVOTEC.Token
 
         public void SetAbsMoveOrder(EventQueue queue, Vector2 pos, float speed)
         {
-            this.d = queue;
+            this.OrderQueue = queue;
             this.OrderedPos = pos;
             this.OrderedMoveSpeed = speed;
             this.HasMoveOrder = true;
@@ -523,7 +523,7 @@ namespace GALVOTEC.Token
         /// </summary>
         protected void ResetAnimeAndMoveOrder()
         {
-            d = null;
+            OrderQueue = null;
 
             AnimeQueue = null;
             HasAnimeOrder = false;

@@ -189,9 +189,9 @@ namespace GALVOTEC.Token {
         public override void Rootine() {
             base.Rootine();
             // Once a one-shot clip from Run finishes, the waiting event is signalled exactly once
-            // (d is cleared), and then the looping clip for the current state takes over.
+            // (OrderQueue is cleared), and then the looping clip for the current state takes over.
             if (LoopNum != -1 && CurrentAnime.CalcFrameNum(ElapsedFrame, LoopNum) == -1){
-                if (d != null) {  EventManager.GoSign(d.ID); d = null; }
+                if (OrderQueue != null) {  EventManager.GoSign(OrderQueue.ID); OrderQueue = null; }
                 if (Enabled) { SetAnime("FLOW", -1); } else { SetAnime("STOP", -1); }
             }
         }
@@ -233,7 +233,7 @@ namespace GALVOTEC.Token {
             }
         }
         public override void Run(EventQueue queue) {
-            d = queue;
+            OrderQueue = queue;
             // The flag is read again at run time, so the event must set it before calling Run.
             if (Flags.FlagDict.ContainsKey(ID) && Flags.FlagDict[ID]) { Enabled = true; } else { Enabled = false; }
             if (Enabled) { SetAnime("ENABLE", 1); } else { SetAnime("UNABLE", 1); }
@@ -553,10 +553,10 @@ namespace GALVOTEC.Token {
             // Follow.
             if (!HasWalkOrder || Follow == null) { return; }
             // Arrival is reached when within one step of the target. This stops the walk from
-            // overshooting back and forth, signals the waiting event once, and clears d.
+            // overshooting back and forth, signals the waiting event once, and clears OrderQueue.
             if (Math.Abs(OrderedPosX - Pos.X) < OrderedWalkSpeed) {
                 relV = 0; HasWalkOrder = false;
-                if (d != null) { EventManager.GoSign(d.ID); d = null;}
+                if (OrderQueue != null) { EventManager.GoSign(OrderQueue.ID); OrderQueue = null;}
                 return;
             }
             relV = (OrderedPosX - Pos.X > 0) ? OrderedWalkSpeed : -OrderedWalkSpeed;
@@ -569,7 +569,7 @@ namespace GALVOTEC.Token {
         /// </summary>
         public void SetWalkOrder(EventQueue queue, float dx, float speed, string anime) {
             HasAnimeOrder = false;
-            d = queue;
+            OrderQueue = queue;
             // The target is relative to where the actor stands when the order is given.
             OrderedPosX = Pos.X + dx;
             OrderedWalkSpeed = speed;
@@ -706,6 +706,6 @@ namespace GALVOTEC.Token {
         /// <summary>
         /// 歩く命令を解除する
         /// </summary>
-        protected void ResetWalkOrder() { d = null; HasWalkOrder = false; OrderedWalkSpeed = 0; }
+        protected void ResetWalkOrder() { OrderQueue = null; HasWalkOrder = false; OrderedWalkSpeed = 0; }
     }
 }

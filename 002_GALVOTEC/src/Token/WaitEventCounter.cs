@@ -13,7 +13,7 @@ namespace GALVOTEC.Token
         int PassedFrame;
         public WaitEventCounter(EventQueue queue, int milisecond)
         {
-            d = queue;
+            OrderQueue = queue;
             // Milliseconds are turned into frames, truncated. For example, 500 ms at 60 FPS is 30
             // frames. Below one frame the wait is 0, which signals on the first Rootine.
             WaitFrame = (int)((float)milisecond / 1000f * Constants.ConstDict["FPS"]);
@@ -27,10 +27,10 @@ namespace GALVOTEC.Token
         {
             if (PassedFrame == WaitFrame)
             {
-                if (d != null)
+                if (OrderQueue != null)
                 {
-                    EventManager.GoSign(d.ID);
-                    d = null;
+                    EventManager.GoSign(OrderQueue.ID);
+                    OrderQueue = null;
                 }
                 Die();
             }

@@ -91,7 +91,7 @@ namespace GALVOTEC.Token
         {
             OrderedDepthAdd = add;
             OrderedDepthSpeed = speed;
-            d = queue;
+            OrderQueue = queue;
             HasChangeDepthOrder = true;
         }
 
@@ -141,10 +141,10 @@ namespace GALVOTEC.Token
                 HasChangeDepthOrder = false;
                 // The event queue is signalled once and then cleared, so later orders without a
                 // queue raise no event.
-                if (d != null)
+                if (OrderQueue != null)
                 {
-                    EventManager.GoSign(d.ID);
-                    d = null;
+                    EventManager.GoSign(OrderQueue.ID);
+                    OrderQueue = null;
                 }
             }
         }
