@@ -725,9 +725,9 @@ namespace GALVOTEC
                             String line;
                             while ((line = sr.ReadLine()) != null)
                             {
-                                string[] line_ = line.Split(',');
+                                string[] fields = line.Split(',');
 
-                                sw.WriteLine(line_[1]);
+                                sw.WriteLine(fields[1]);
                             }
                             sr.Close();
                             sw.Close();

@@ -150,28 +150,28 @@ namespace GALVOTEC.Input
                 if (key.Count() == 2)
                 {
                     //PadButtonの判別
-                    PadButton asteria = PadButton.A;
+                    PadButton button = PadButton.A;
                     // A pad name that is not recognised falls back to PadButton.A without any
                     // warning.
                     switch (key[0])
                     {
                         case "A":
-                            asteria = PadButton.A;
+                            button = PadButton.A;
                             break;
                         case "B":
-                            asteria = PadButton.B;
+                            button = PadButton.B;
                             break;
                         case "X":
-                            asteria = PadButton.X;
+                            button = PadButton.X;
                             break;
                         case "Y":
-                            asteria = PadButton.Y;
+                            button = PadButton.Y;
                             break;
                         case "L":
-                            asteria = PadButton.LeftShoulder;
+                            button = PadButton.LeftShoulder;
                             break;
                         case "R":
-                            asteria = PadButton.RightShoulder;
+                            button = PadButton.RightShoulder;
                             break;
                     }
 
@@ -179,23 +179,23 @@ namespace GALVOTEC.Input
                     switch (key[1])
                     {
                         case "Attack":
-                            KeyDefinePad.Add(KeyName.keyA,asteria);
+                            KeyDefinePad.Add(KeyName.keyA,button);
                             break;
 
                         case "Jump":
-                            KeyDefinePad.Add(KeyName.keyB, asteria);
+                            KeyDefinePad.Add(KeyName.keyB, button);
                             break;
 
                         case "Dash":
-                            KeyDefinePad.Add(KeyName.keyX, asteria);
+                            KeyDefinePad.Add(KeyName.keyX, button);
                             break;
 
                         case "ChangePositive":
-                            KeyDefinePad.Add(KeyName.keyL, asteria);
+                            KeyDefinePad.Add(KeyName.keyL, button);
                             break;
 
                         case "ChangeNegative":
-                            KeyDefinePad.Add(KeyName.keyR, asteria);
+                            KeyDefinePad.Add(KeyName.keyR, button);
                             break;
 
                         default:

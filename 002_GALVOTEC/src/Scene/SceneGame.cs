@@ -175,11 +175,11 @@ namespace GALVOTEC.Scene
                 TokenManager.Player.Gravity();
             }
 
-            foreach (Enemy bws in TokenManager.EnemyList)
+            foreach (Enemy enemy in TokenManager.EnemyList)
             {
-                if (bws.IsUnderGravity)
+                if (enemy.IsUnderGravity)
                 {
-                    bws.Gravity();
+                    enemy.Gravity();
                 }
             }
 

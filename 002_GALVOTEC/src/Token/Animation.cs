@@ -173,13 +173,13 @@ namespace GALVOTEC.Token
             // key  为动画集名
             LinkedList<int> IntList = new LinkedList<int>();
             int width, height, rownum, colnum;
-            string str0;
+            string animeName;
             AnimeType type;
 
             char[] SplitChar = { ' ' };
             StreamReader sr = new StreamReader(path);
-            string str1 = sr.ReadLine();
-            string[] strs = str1.Split(SplitChar);
+            string line = sr.ReadLine();
+            string[] strs = line.Split(SplitChar);
             // A three-number header omits the row count, stored as -1.
             if (strs.Count() == 3)
             {
@@ -198,15 +198,15 @@ namespace GALVOTEC.Token
             ContainerList.Add(key, new AnimeContainer(width, height, rownum, colnum));
             while (!sr.EndOfStream)
             {
-                str1 = sr.ReadLine();
+                line = sr.ReadLine();
                 // A trailing final line is skipped, so files are expected to end with a blank
                 // line.
                 if (sr.EndOfStream)
                 {
                     break;
                 }
-                strs = str1.Split(SplitChar);
-                str0 = strs[0];
+                strs = line.Split(SplitChar);
+                animeName = strs[0];
                 if (strs[1] == "loop")
                 {
                     type = AnimeType.Loop;
@@ -217,14 +217,14 @@ namespace GALVOTEC.Token
                 }
                 do
                 {
-                    str1 = sr.ReadLine();
+                    line = sr.ReadLine();
                     // A blank (or one-character) line ends the current animation's frame list.
-                    if (str1.Length <= 1) break;
-                    strs = str1.Split(SplitChar);
+                    if (line.Length <= 1) break;
+                    strs = line.Split(SplitChar);
                     IntList.AddLast(int.Parse(strs[0]));
                     IntList.AddLast(int.Parse(strs[1]));
                 } while (!sr.EndOfStream);
-                ContainerList[key].DefineAnime(str0, IntList, type);
+                ContainerList[key].DefineAnime(animeName, IntList, type);
                 // The list is reused; Anime copies the values into its own Frame list before it is
                 // cleared.
                 IntList.Clear();

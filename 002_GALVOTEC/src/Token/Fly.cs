@@ -163,12 +163,12 @@ namespace GALVOTEC.Token
         /// </summary>
         private float CalcAngleToPlayer()
         {
-            Vector2 _i = TokenManager.Player.Pos - mDefaultPos;
+            Vector2 toPlayer = TokenManager.Player.Pos - mDefaultPos;
             // If the player stands exactly on the nest the zero vector normalizes to NaN, and the
             // NaN angle spreads into AngleToPlayer.
-            _i.Normalize();
-            float angle = (float)(Math.Acos(_i.X) * 360.0 / 2.0 / Math.PI);
-            if (_i.Y > 0)
+            toPlayer.Normalize();
+            float angle = (float)(Math.Acos(toPlayer.X) * 360.0 / 2.0 / Math.PI);
+            if (toPlayer.Y > 0)
             {
                 angle = 360 - angle;
             }

@@ -146,7 +146,7 @@ namespace GALVOTEC.Token
         public override void Draw(SpriteBatch in_batch)
         {
             SpriteEffects _effect = SpriteEffects.None;
-            Color _param = Color.White;
+            Color _color = Color.White;
 
             //カメラ座標
             Vector2 _cposition;
@@ -158,7 +158,7 @@ namespace GALVOTEC.Token
             Vector2 adjustPos = Pos - new Vector2(0, Size.Y / 2) - _cposition;//画像原点の座標
             float angle = (float)(Angle / 180 * Math.PI);
 
-            in_batch.Draw(Texture, new Vector2((int)adjustPos.X, (int)adjustPos.Y), null, _param, angle,
+            in_batch.Draw(Texture, new Vector2((int)adjustPos.X, (int)adjustPos.Y), null, _color, angle,
                 OriginOfTexture, 1, _effect, Depth);
         }
     }
