@@ -1073,11 +1073,10 @@ namespace GALVOTEC
 
                 case "keyevent":
                     {
-                        int direction = 0;
-                        int value = 0;
-                        // Counts true flags whose keys contain each substring. direction counts
-                        // matches of Command[1] and value counts matches of Command[2]. The
-                        // Convert.ToInt16 calls do not change these comparisons.
+                        int firstCount = 0;
+                        int secondCount = 0;
+                        // Counts true flags whose keys contain each substring. firstCount counts
+                        // matches of Command[1] and secondCount counts matches of Command[2].
                         foreach (var each in Flags.FlagDict)
                         {
                             if (each.Key.Contains(Command[1]))
@@ -1085,24 +1084,24 @@ namespace GALVOTEC
 
                                 if (each.Value)
                                 {
-                                    direction++;
+                                    firstCount++;
                                 }
                             }
                             if (each.Key.Contains(Command[2]))
                             {
                                 if (each.Value)
                                 {
-                                    value++;
+                                    secondCount++;
                                 }
                             }
                         }
                         // With 4 tokens, the event Command[3] is queued when fewer than 3
-                        // direction flags are on and value exceeds direction. With 5 tokens,
-                        // direction must equal Command[4]-1 instead. For example, Command[4]=2
-                        // needs exactly one direction flag on and at least two value flags.
+                        // Command[1] flags are on and secondCount exceeds firstCount. With 5 tokens,
+                        // firstCount must equal Command[4]-1 instead. For example, Command[4]=2
+                        // needs exactly one Command[1] flag on and at least two Command[2] flags.
                         if (Command.Count() == 4)
                         {
-                            if (direction < 3 && Convert.ToInt16(value) > Convert.ToInt16(direction))
+                            if (firstCount < 3 && secondCount > firstCount)
                             {
                                 // This goes through the internal queue, since QueueList is being
                                 // enumerated by the caller.
@@ -1111,7 +1110,7 @@ namespace GALVOTEC
                         }
                         else
                         {
-                            if (Convert.ToInt16(direction) == Convert.ToInt16(Command[4]) - 1 && Convert.ToInt16(value) > Convert.ToInt16(direction))
+                            if (firstCount == Convert.ToInt16(Command[4]) - 1 && secondCount > firstCount)
                             {
                                 InputInternalQueue(Command[3]);
                             }
@@ -1185,37 +1184,37 @@ namespace GALVOTEC
             }
 
 
-            // Skip forward to the matching branch point: i counts open if/fileexist blocks, nested
+            // Skip forward to the matching branch point: depth counts open if/fileexist blocks, nested
             // ones raise it, endif lowers it, and an else ends the skip only at depth 1 (the else
             // of this block). On return index points at that else or endif, and ProcessEvent's
             // increment steps past it. Running off the list without a match throws.
-            int i = 1;
-            while (i != 0)
+            int depth = 1;
+            while (depth != 0)
             {
                 index++;
                 switch (script.EventDict[queue.ID][index][0])
                 {
                     case "if":
                         {
-                            i++;
+                            depth++;
                             break;
                         }
                     case "fileexist":
                         {
-                            i++;
+                            depth++;
                             break;
                         }
                     case "else":
                         {
-                            if (i == 1)
+                            if (depth == 1)
                             {
-                                i--;
+                                depth--;
                             }
                             break;
                         }
                     case "endif":
                         {
-                            i--;
+                            depth--;
                             break;
                         }
                 }

@@ -28,9 +28,9 @@ namespace GALVOTEC
         {
             // Starts the new track on the idle player and flips the flag; after that Stop, Pause
             // and Resume act on the new one.
-            SoundPlayer OldPlayer = (IsUsingPlayer1) ? BGMPlayer2 : BGMPlayer1;
+            SoundPlayer NewPlayer = (IsUsingPlayer1) ? BGMPlayer2 : BGMPlayer1;
             IsUsingPlayer1 = !IsUsingPlayer1;
-            OldPlayer.PlayBGM(name, milisecond);
+            NewPlayer.PlayBGM(name, milisecond);
         }
         public static void StopBGM(int milisecond)
         {

@@ -132,8 +132,8 @@ namespace GALVOTEC.Input
             // Only lowercase letters map correctly: 'c' gives offset 2, which is Keys.A + 2 =
             // Keys.C. Other characters give unrelated Keys values.
             int start = Convert.ToInt32('a');
-            int inputlength = input - start;
-            int ascii = Convert.ToInt32(Keys.A) + inputlength;
+            int offset = input - start;
+            int ascii = Convert.ToInt32(Keys.A) + offset;
             return (Keys)ascii;
         }
 

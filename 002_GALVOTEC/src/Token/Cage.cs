@@ -239,21 +239,21 @@ namespace GALVOTEC.Token
             }
             // A set chase vector always has Y = -5, an upward hop. It only happens while falling
             // faster than 3 (V.Y > 3), so the cage bounces in arcs.
-            float horizonal_speed = 1, pre_horizonal_speed = -5;
+            float horizonal_speed = 1, vertical_speed = -5;
             if ((TokenManager.Player.Pos - Pos).Y > bound)
             {
                 if ((Pos - TokenManager.Player.Pos).X < thresold && V.Y > 3/*壁表面で上昇中でない*/)
                 {
                     horizonal_speed =
                         Math.Min(horizonal_speed_max, horizonal_speed + Math.Abs((TokenManager.Player.Pos - Pos).Y - bound) * 0.04f);
-                    vec = new Vector2(horizonal_sighn * horizonal_speed, pre_horizonal_speed);
+                    vec = new Vector2(horizonal_sighn * horizonal_speed, vertical_speed);
                 }
             }
             else if(V.Y > 3)
             {
                 horizonal_speed =
                     Math.Min(horizonal_speed_max, horizonal_speed + Math.Abs(TokenManager.Player.Pos.X + speedthresold - Pos.X) * 0.04f);
-                vec = new Vector2(horizonal_sighn * horizonal_speed, pre_horizonal_speed);
+                vec = new Vector2(horizonal_sighn * horizonal_speed, vertical_speed);
             }
 
             return vec;

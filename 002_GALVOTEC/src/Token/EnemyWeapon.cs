@@ -266,8 +266,8 @@ namespace GALVOTEC.Token
             // when v is zero
             else if (V.X == 0)
             {
-                Vector2 Temp = new Vector2(0, 1);
-                V = 2 * Weapon.Dot(VMemory, Temp) / Weapon.Dot(Temp, Temp) * Temp - VMemory;
+                Vector2 Axis = new Vector2(0, 1);
+                V = 2 * Weapon.Dot(VMemory, Axis) / Weapon.Dot(Axis, Axis) * Axis - VMemory;
                 SoundManager.PlaySE("enemy_squirrel_nuts");
             }
 

@@ -185,21 +185,21 @@ namespace GALVOTEC.Token
             float VelocityProduction = Constants.ConstDict["FLY_TRACE_SPEED"];
             float AngleSpeed = Constants.ConstDict["FLY_TRACE_ANGLE_SPEED"];
 
-            float diff = CalcAngleToPlayer();
-            float dif = Math.Abs(diff - AngleToPlayer);
+            float targetAngle = CalcAngleToPlayer();
+            float dif = Math.Abs(targetAngle - AngleToPlayer);
             // Shortest angular distance, so 350 vs 10 is treated as 20 degrees, not 340.
             dif = (dif > 180) ? 360 - dif : dif;
             if (dif < AngleSpeed)
             {
-                AngleToPlayer = diff;
+                AngleToPlayer = targetAngle;
             }
             else
             {
                 // The +180 checks choose the shorter way round, e.g. from 350 toward 10 the
                 // heading increases through 360.
-                if (AngleToPlayer > diff)
+                if (AngleToPlayer > targetAngle)
                 {
-                    if (AngleToPlayer > diff + 180)
+                    if (AngleToPlayer > targetAngle + 180)
                     {
                         AngleToPlayer += AngleSpeed;
                     }
@@ -210,7 +210,7 @@ namespace GALVOTEC.Token
                 }
                 else
                 {
-                    if (diff > AngleToPlayer + 180)
+                    if (targetAngle > AngleToPlayer + 180)
                     {
                         AngleToPlayer -= AngleSpeed;
                     }

@@ -192,7 +192,7 @@ namespace GALVOTEC.Token
         public override void Draw(SpriteBatch in_batch)
         {
             SpriteEffects effect = SpriteEffects.None;
-            Vector2 pos = TokenManager.Camera.Drawbase;
+            Vector2 drawbase = TokenManager.Camera.Drawbase;
             float rot = (float)(Angle / 180 * Math.PI);
             var color = Color.White;
             if (HasFadeOrder)
@@ -229,7 +229,7 @@ namespace GALVOTEC.Token
             {
 
                 // カメラ分ずらして描画
-                Vector2 drawpos = AppearPosList[i] - pos;
+                Vector2 drawpos = AppearPosList[i] - drawbase;
                 drawpos = new Vector2((int)drawpos.X, (int)drawpos.Y);
                 // Every hole is drawn at depth 0.69, with the squirrel at 0.68 drawn only over the
                 // current hole.

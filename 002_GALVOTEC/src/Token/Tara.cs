@@ -306,21 +306,21 @@ namespace GALVOTEC.Token {
                 Follow = null;
                 V = new Vector2(4, -30);
             }
-            float passedFrame = (Pos - TokenManager.Camera.Drawbase).Y;
+            float screenY = (Pos - TokenManager.Camera.Drawbase).Y;
             // Once it rises above the top of the camera it comes back in from behind.
-            if (passedFrame < 0) {
+            if (screenY < 0) {
                 SetState(TaraState.Forward);
             }
         }
         void Forward() {
-            float passedFrame = (Pos - TokenManager.Camera.Drawbase).Y;
-            if (passedFrame > 30) {
+            float screenY = (Pos - TokenManager.Camera.Drawbase).Y;
+            if (screenY > 30) {
                 V = new Vector2(0, 0);
                 SetState(TaraState.ShotStay);
             }
         }
         void ShotStay() {
-            float WaitSec = (IsDying) ? Constants.ConstDict["TARA_SHOT_INTERVAL_DYING"] : Constants.ConstDict["TARA_SHOT_INTERVAL"];
+            float WaitMs = (IsDying) ? Constants.ConstDict["TARA_SHOT_INTERVAL_DYING"] : Constants.ConstDict["TARA_SHOT_INTERVAL"];
             // Once the round's shot count is reached, dying leads to a web volley, otherwise to
             // Back. The count may already be past a maximum that fell with the boss's life.
             if (ShotCount >= ShotCountMax) {
@@ -333,9 +333,9 @@ namespace GALVOTEC.Token {
                 }
                 return;
             }
-            // Waits for WaitSec milliseconds converted to frames, for example 1000 ms at 60 FPS is
+            // Waits for WaitMs milliseconds converted to frames, for example 1000 ms at 60 FPS is
             // 60 frames.
-            if (TimerFrame++ == (int)(WaitSec / 1000f * Constants.ConstDict["FPS"])) {
+            if (TimerFrame++ == (int)(WaitMs / 1000f * Constants.ConstDict["FPS"])) {
                 TimerFrame = 0;
                 SetState(TaraState.Shot);
             }

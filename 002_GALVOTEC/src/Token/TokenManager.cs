@@ -432,10 +432,10 @@ namespace GALVOTEC.Token
             grabable = false;
         }
 
-        public Plot(Vector2 in_pos, bool in_flag)
+        public Plot(Vector2 in_pos, bool in_grabable)
         {
             pos = in_pos;
-            grabable = in_flag;
+            grabable = in_grabable;
         }
     }
 }

@@ -130,9 +130,9 @@ namespace GALVOTEC.Token
                 no = CurrentAnime.LastFrame;
             }
 			Rectangle rect;
-            int tex_x = 0, tex_y = 0, tex_w = 0, tex_h = 0;
-            CalcTextureArrayIndex(ref tex_x, ref tex_y, ref tex_w, ref tex_h, TextureArray, no);
-            rect = new Rectangle(tex_h * AnimeCont.Width, tex_w * AnimeCont.Height, AnimeCont.Width, AnimeCont.Height);
+            int tex_x = 0, tex_y = 0, tex_row = 0, tex_col = 0;
+            CalcTextureArrayIndex(ref tex_x, ref tex_y, ref tex_row, ref tex_col, TextureArray, no);
+            rect = new Rectangle(tex_col * AnimeCont.Width, tex_row * AnimeCont.Height, AnimeCont.Width, AnimeCont.Height);
 
 			in_batch.Draw(TextureArray[tex_x, tex_y],
 									 new Vector2((int)(Pos - drawbase).X, (int)(Pos - drawbase).Y),
