@@ -68,7 +68,7 @@ namespace GALVOTEC.Token
             if (SubTexture == null && SubTextureArray == null) { return; }
             //ドロー準備
             SpriteEffects se = SpriteEffects.None;
-            Vector2 drawbase = TokenManager.Camera.Pos - new Vector2((float)Constants.ConstDict["SCREEN_WIDTH"] / 2, (float)Constants.ConstDict["SCREEN_HEIGHT"] / 2);
+            Vector2 drawbase = TokenManager.Camera.Pos - new Vector2(Constants.ConstDict["SCREEN_WIDTH"] / 2, Constants.ConstDict["SCREEN_HEIGHT"] / 2);
             Color iro = Color.White;
             if (HasFadeOrder)
             {
@@ -113,7 +113,7 @@ namespace GALVOTEC.Token
                     sourceRect = new Rectangle((index % AnimeCont.ColNum) * AnimeCont.Width, (index / AnimeCont.ColNum) * AnimeCont.Height, AnimeCont.Width, AnimeCont.Height);
                     // Position is truncated to whole pixels to stop sub-pixel shimmer; origin
                     // -TexturePos puts Pos at the sprite's anchor.
-                    in_batch.Draw(SubTexture, new Vector2((float)(int)(Pos - drawbase).X, (float)(int)(Pos - drawbase).Y), sourceRect, iro, drawangle, -this.TexturePos, 1f, se, this.SubDepth);
+                    in_batch.Draw(SubTexture, new Vector2((int)(Pos - drawbase).X, (int)(Pos - drawbase).Y), sourceRect, iro, drawangle, -this.TexturePos, 1f, se, this.SubDepth);
                 }
                 else
                 {
@@ -125,7 +125,7 @@ namespace GALVOTEC.Token
                     // column (k,l) inside that texture.
                     CalcTextureArrayIndex(ref i, ref j, ref k, ref l, SubTextureArray, index);
                     sourceRect = new Rectangle(l * AnimeCont.Width, k * AnimeCont.Height, AnimeCont.Width, AnimeCont.Height);
-                    in_batch.Draw(SubTextureArray[i, j], new Vector2((float)(int)(Pos - drawbase).X, (float)(int)(Pos - drawbase).Y), sourceRect, iro, drawangle, -this.TexturePos, 1f, se, this.SubDepth);
+                    in_batch.Draw(SubTextureArray[i, j], new Vector2((int)(Pos - drawbase).X, (int)(Pos - drawbase).Y), sourceRect, iro, drawangle, -this.TexturePos, 1f, se, this.SubDepth);
                 }
             }
             else
@@ -139,7 +139,7 @@ namespace GALVOTEC.Token
                     iro.A = 150;
                 }
                 // With no animation only SubTexture is drawn; this path assumes SubTexture is set.
-                in_batch.Draw(SubTexture, new Vector2((float)(int)(Pos - drawbase).X, (float)(int)(Pos - drawbase).Y), null, iro, drawangle, -this.TexturePos, 1f, se, SubDepth);
+                in_batch.Draw(SubTexture, new Vector2((int)(Pos - drawbase).X, (int)(Pos - drawbase).Y), null, iro, drawangle, -this.TexturePos, 1f, se, SubDepth);
             }
         }
     }

@@ -99,7 +99,7 @@ namespace GALVOTEC.Token
             // The rate is the derivative of a pendulum angle MAX·sin(ωt)... offset by π/2, in
             // degrees per frame as Rotate expects.
             mRotSpeed = (float)Math.Cos(Constants.ConstDict["CAGE_SWING_OMEGA"] * mTimer / Constants.ConstDict["FPS"] + Math.PI / 2) *
-                        (float)Constants.ConstDict["CAGE_SWING_OMEGA"] * (float)Constants.ConstDict["CAGE_SWING_MAX"] * (float)Math.PI / 180;
+                        Constants.ConstDict["CAGE_SWING_OMEGA"] * Constants.ConstDict["CAGE_SWING_MAX"] * (float)Math.PI / 180;
             Rotate(mRotSpeed);
             mTimer++;
 

@@ -35,8 +35,8 @@ namespace GALVOTEC.Token
             }
 
             //画面全域をカバーするタイル数
-            int height_tile_num = (int)Math.Ceiling((float)Constants.ConstDict["SCREEN_HEIGHT"] / Size.Y);
-            int width_tile_num = (int)Math.Ceiling((float)Constants.ConstDict["SCREEN_WIDTH"] / Size.X);
+            int height_tile_num = (int)Math.Ceiling(Constants.ConstDict["SCREEN_HEIGHT"] / Size.Y);
+            int width_tile_num = (int)Math.Ceiling(Constants.ConstDict["SCREEN_WIDTH"] / Size.X);
             //タイルで画面を黒に染める
             Color color = Color.White;
             color.A = (byte)Alpha;
@@ -86,7 +86,7 @@ namespace GALVOTEC.Token
         public void Order(EventQueue queue, int milisecond, bool getdark)
         {
             OrderQueue = queue;
-            WaitFrame = (int)((float)milisecond / 1000f * Constants.ConstDict["FPS"]);
+            WaitFrame = (int)(milisecond / 1000f * Constants.ConstDict["FPS"]);
             PassedFrame = 0;
             GetDark = getdark;
             HasOrder = true;

@@ -60,7 +60,7 @@ namespace GALVOTEC.Token
             // The horizontal speed follows an arctangent of elapsed milliseconds centred on
             // Span/2, so it flips sign halfway through the flight and the bone comes back. The
             // vertical speed is a cosine with period Span.
-            float vX = -AmpX * (float)Math.Atan((float)((1000 * mTimer / Constants.ConstDict["FPS"] - Span / 2.0f) / 150.0f));
+            float vX = -AmpX * (float)Math.Atan((1000 * mTimer / Constants.ConstDict["FPS"] - Span / 2.0f) / 150.0f);
             float vY = -AmpY * (float)Math.Cos((1000 * mTimer / Constants.ConstDict["FPS"]) / Span * 2 * Math.PI);
             vX *= IsFacingRight ? 1 : -1;
             V = new Vector2(vX, vY);

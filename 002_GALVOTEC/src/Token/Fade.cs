@@ -19,7 +19,7 @@ namespace GALVOTEC.Token
             OrderQueue = queue;
             // A duration under one frame gives WaitFrame 0. The division in Draw then becomes a
             // float divide by zero.
-            WaitFrame = (int)((float)milisecond / 1000f * Constants.ConstDict["FPS"]);
+            WaitFrame = (int)(milisecond / 1000f * Constants.ConstDict["FPS"]);
             PassedFrame = 0;
             IsFadeIn = isfadein;
             Size = new Vector2(
@@ -33,8 +33,8 @@ namespace GALVOTEC.Token
         public override void Draw(SpriteBatch in_batch)
         {
             //画面全域をカバーするタイル数
-            int height_tile_num = (int)Math.Ceiling((float)Constants.ConstDict["SCREEN_HEIGHT"] / Size.Y);
-            int width_tile_num = (int)Math.Ceiling((float)Constants.ConstDict["SCREEN_WIDTH"] / Size.X);
+            int height_tile_num = (int)Math.Ceiling(Constants.ConstDict["SCREEN_HEIGHT"] / Size.Y);
+            int width_tile_num = (int)Math.Ceiling(Constants.ConstDict["SCREEN_WIDTH"] / Size.X);
             //タイルで画面を黒に染める
             Color color = Color.White;
             // Fade in goes from 255 down to 0, and fade out goes from 0 up to 255. For example, at

@@ -193,7 +193,7 @@ namespace GALVOTEC.Token
                 theta -= (int)Constants.ConstDict["GHOST_THETA"] / 2;
 
             //角度取得
-            Vector2 dir = new Vector2((float)System.Math.Cos(2 * System.Math.PI * (double)theta / (double)360), (float)System.Math.Sin(2 * System.Math.PI * (double)theta / (double)360));
+            Vector2 dir = new Vector2((float)System.Math.Cos(2 * System.Math.PI * theta / 360), (float)System.Math.Sin(2 * System.Math.PI * theta / 360));
 
             // Scaled to GHOST_LENGTH, so the ghost reappears on that circle around the player.
             dir *= Constants.ConstDict["GHOST_LENGTH"];

@@ -55,12 +55,12 @@ namespace GALVOTEC.Token {
 			if (Char.IsDigit(input)) {
 				// Digits map to columns 0-9: '3' (code 51) minus 48 gives 3, so with a sprite size
 				// of 32 the offset is 96 pixels.
-				return ((int)input - 48) * Constants.ConstDict["SPRITE_SIZE"];
+				return (input - 48) * Constants.ConstDict["SPRITE_SIZE"];
 			} else {
 				// Letters continue after the digits: 'a' (code 97) becomes 10 and 'c' becomes 12,
 				// so with a sprite size of 32, 'c' gives 384. Only lowercase letters fit this
 				// formula.
-				return (10 + ((int)input - 97)) * Constants.ConstDict["SPRITE_SIZE"];
+				return (10 + (input - 97)) * Constants.ConstDict["SPRITE_SIZE"];
 			}
 		}
 

@@ -245,7 +245,7 @@ namespace GALVOTEC.Token
 
         public float PassedRate
         {
-            get { return (float)PassedFrame / (float)WaitFrame; }
+            get { return (float)PassedFrame / WaitFrame; }
         }
 
         public Thunder()
@@ -283,8 +283,8 @@ namespace GALVOTEC.Token
 
             // The screen size is divided before Math.Ceiling is applied. If the constants are
             // integral, a part-tile row or column is dropped.
-            int rows = (int)Math.Ceiling((float)(Constants.ConstDict["SCREEN_HEIGHT"] / Texture.Height));
-            int cols = (int)Math.Ceiling((float)(Constants.ConstDict["SCREEN_WIDTH"] / Texture.Width));
+            int rows = (int)Math.Ceiling(Constants.ConstDict["SCREEN_HEIGHT"] / Texture.Height);
+            int cols = (int)Math.Ceiling(Constants.ConstDict["SCREEN_WIDTH"] / Texture.Width);
             Color color = Color.White;
             color.A = (byte)Alpha;
 
@@ -440,7 +440,7 @@ namespace GALVOTEC.Token
             // The orb is scaled by health ratio plus 0.2 and capped at 1. For example, full life
             // gives 1.0 and zero life still gives 0.2. This reads Player every frame, so Player
             // must exist.
-            var life_ratio = (float)TokenManager.Player.CurrentLife / (float)TokenManager.Player.MaxLife;
+            var life_ratio = (float)TokenManager.Player.CurrentLife / TokenManager.Player.MaxLife;
             var scale = life_ratio + 0.2f;
             if(scale > 1)
             {

@@ -104,7 +104,7 @@ namespace GALVOTEC.Token
                 SetAnime("POSTTHROW", 1);
                 int dir = IsFacingRight ? 1 : -1;
                 TokenManager.WeaponList.AddLast(new Nut(
-                    Pos, new Vector2( (float)Constants.ConstDict["NUT_SPEED_X"] * dir, (float)Constants.ConstDict["NUT_SPEED_Y"]),
+                    Pos, new Vector2( Constants.ConstDict["NUT_SPEED_X"] * dir, Constants.ConstDict["NUT_SPEED_Y"]),
                     IsFacingRight,(int)Constants.ConstDict["NUT_POWER"]));
                 SoundManager.PlaySE("enemy_squirrel_throw");
             }

@@ -102,7 +102,7 @@ namespace GALVOTEC.Token {
         public override void Draw(SpriteBatch in_batch) {
             Vector2 drawbase = TokenManager.Camera.Drawbase;
             if (Absolute) { drawbase = new Vector2(0, 0); }
-            float angle=(float)((float)Angle / 180 * Math.PI);
+            float angle=(float)(Angle / 180 * Math.PI);
             Color color = Color.White;
             if (HasFadeOrder) { color.A = IsFadeIn ? (byte)(255f * FadePassedFrame / FadeWaitFrame) : (byte)(255f - (255f * FadePassedFrame / FadeWaitFrame)); }
 
@@ -198,7 +198,7 @@ namespace GALVOTEC.Token {
         public override void Draw(SpriteBatch in_batch) {
             Vector2 drawbase = TokenManager.Camera.Drawbase;
             Vector2 drawpos = Pos - drawbase;
-            float angle = (float)((float)Angle / 180 * Math.PI);
+            float angle = (float)(Angle / 180 * Math.PI);
             Color color = Color.White;
 
             //土管描画
@@ -477,7 +477,7 @@ namespace GALVOTEC.Token {
         public virtual void Attacked(int damage) {
             Damage(damage);
             // Constants are in milliseconds, and the timers count down in seconds.
-            mStunTime = (float)Constants.ConstDict["STUN_TIME"] / 1000;
+            mStunTime = Constants.ConstDict["STUN_TIME"] / 1000;
             V = new Vector2(0, V.Y);
             if (AnimeCont.AnimeList.ContainsKey("DAMAGE")) {
                 SetAnime("DAMAGE", -1);
@@ -535,7 +535,7 @@ namespace GALVOTEC.Token {
             // Knockback takes priority, and stun only freezes horizontal motion once knockback has
             // ended.
             if (KnockBackTime > 0) {
-                float speed = (float)Constants.ConstDict["KNOCKBACK_SPEED"];
+                float speed = Constants.ConstDict["KNOCKBACK_SPEED"];
                 // Knockback pushes opposite to the facing direction. While riding a plate, the
                 // speed goes along the plate (relV) instead of into V.
                 speed *= (IsFacingRight) ? -1 : 1;
@@ -652,7 +652,7 @@ namespace GALVOTEC.Token {
             if (Texture == null && TextureArray == null) { return; }
             SpriteEffects effect = SpriteEffects.None;
             Vector2 drawbase = TokenManager.Camera.Drawbase;
-            float angle = (float)((float)Angle / 180 * Math.PI);
+            float angle = (float)(Angle / 180 * Math.PI);
             Color color = Color.White;
             if(TokenManager.Thunder!=null && TokenManager.Thunder.HasOrder) {
                 byte tmp=(byte)(255*TokenManager.Thunder.PassedRate);

@@ -16,7 +16,7 @@ namespace GALVOTEC.Token
             OrderQueue = queue;
             // Milliseconds are turned into frames, truncated. For example, 500 ms at 60 FPS is 30
             // frames. Below one frame the wait is 0, which signals on the first Rootine.
-            WaitFrame = (int)((float)milisecond / 1000f * Constants.ConstDict["FPS"]);
+            WaitFrame = (int)(milisecond / 1000f * Constants.ConstDict["FPS"]);
             PassedFrame = 0;
             SkipCollision = true;
             SkipDraw = true;
