@@ -774,8 +774,7 @@ namespace GALVOTEC
                             Queue = null;
                         }
 
-                        Fade NewFade = new Fade(Queue, Convert.ToInt16(Command[1]), true);
-                        TokenManager.ActuatorList.AddLast(NewFade);
+                        TokenManager.ActuatorList.AddLast(new Fade(Queue, Convert.ToInt16(Command[1]), true));
 
                         if (Queue != null)
                         {
@@ -796,8 +795,7 @@ namespace GALVOTEC
                             Queue = null;
                         }
 
-                        Fade NewFade = new Fade(Queue, Convert.ToInt16(Command[1]), false);
-                        TokenManager.ActuatorList.AddLast(NewFade);
+                        TokenManager.ActuatorList.AddLast(new Fade(Queue, Convert.ToInt16(Command[1]), false));
 
                         if (Queue != null)
                         {

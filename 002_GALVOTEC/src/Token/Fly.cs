@@ -224,8 +224,7 @@ namespace GALVOTEC.Token
             // Y is negated because screen Y grows downward while the angle counts upward.
             V = new Vector2((float)Math.Cos(2 * Math.PI * AngleToPlayer / 360), (float)-Math.Sin(2 * Math.PI * AngleToPlayer / 360)) * VelocityProduction;
 
-            Vector2 diff2 = (Pos - mDefaultPos);
-            if (diff2.Length() > sideLength)
+            if ((Pos - mDefaultPos).Length() > sideLength)
             {
                 //帰巣モードに移行
                 StopSoundCue();
@@ -249,8 +248,7 @@ namespace GALVOTEC.Token
             diff.Normalize();
             V = diff * velProduction;
 
-            Vector2 diff2 = mDefaultPos - Pos;
-            if (diff2.Length() < range)
+            if ((mDefaultPos - Pos).Length() < range)
             {
                 V = new Vector2(0, 0);
                 return true;

@@ -76,8 +76,7 @@ namespace GALVOTEC.Token
                 // Airborne: sound stops and horizontal speed is set directly while gravity keeps
                 // acting on V.Y.
                 StopSoundCue();
-                float mvRight = IsFacingRight ? speed : -speed;
-                V = new Vector2(mvRight, V.Y);
+                V = new Vector2(IsFacingRight ? speed : -speed, V.Y);
             }
 
             //画面置から出たlifeをゼロにして弾消滅

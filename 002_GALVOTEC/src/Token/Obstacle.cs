@@ -132,7 +132,6 @@ namespace GALVOTEC.Token
 						// Dist setter's projection.
 						if(Dist < 0 || Dist > Follow.Length)
 						{
-							tv = Follow.V + relV * new Vector2(1,0);
 							return (Follow.V + relV * new Vector2(1,0));
 						}
 					}

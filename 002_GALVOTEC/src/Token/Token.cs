@@ -118,8 +118,7 @@ namespace GALVOTEC.Token
                 // push the fall past that value. Upward or negative Y is rounded and kept as is.
                 if(value.Y >= Constants.ConstDict["FALL_SPEED"])
                 {
-                    float tmp_y_vel = Constants.ConstDict["FALL_SPEED"];
-                    m_Vel = new Vector2((float)Math.Round(value.X,3), tmp_y_vel);
+                    m_Vel = new Vector2((float)Math.Round(value.X,3), Constants.ConstDict["FALL_SPEED"]);
                 }
                 else
                 {

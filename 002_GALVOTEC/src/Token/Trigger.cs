@@ -157,9 +157,7 @@ namespace GALVOTEC.Token {
 
 		// プレイヤーとトリガーが重なったか判定するメソッド
 		public override bool Collision(Obstacle obs) {
-			bool result = base.Collision(obs);
-
-			if (result == false) return false;
+			if (base.Collision(obs) == false) return false;
 
 			// An object moving upward (negative V.Y) never presses the switch, so only downward or
 			// level passes count.

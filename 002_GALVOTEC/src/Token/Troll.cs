@@ -235,9 +235,7 @@ namespace GALVOTEC.Token
                             Random rng = new Random();
                             // Next(99) yields 0..98, so the 70 threshold walks forward 70 times in
                             // 99 and beats otherwise.
-                            int t = rng.Next(99);
-
-                            if (t < 70)
+                            if (rng.Next(99) < 70)
                             {
                                 int dir = IsFacingRight ? 1 : -1;
                                 relV = dir * Constants.ConstDict["TROLL_WALK_SPEED"];
