@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using System.IO;
 
@@ -249,7 +250,7 @@ namespace GALVOTEC.Input
             //現在押されているキー一覧を取得する
             keyState = Keyboard.GetState();
             //パッド
-            padState = GamePad.GetState(0);
+            padState = GamePad.GetState(PlayerIndex.One);
 
             //入力受付終了フラグ
             if (SuppressPause)

@@ -224,7 +224,7 @@ namespace GALVOTEC.Token
                 RouteLength = -1;
                 return;
             }
-            OpenList.AddLast(new DetectNode((int)(Pos.Y / 64), (int)(Pos.X / 64), null, CalcHStar((int)(Pos.Y / 64), (int)(Pos.X / 64))));
+            OpenList.AddLast(new DetectNode(starti, startj, null, CalcHStar(starti, startj)));
 
             DetectNode last = null, end = null; int count = 0;
             while (OpenList.Count != 0)

@@ -184,7 +184,7 @@ namespace GALVOTEC.Token
             PlayerState[] order = { PlayerState.HandOnly, PlayerState.FootOnly, PlayerState.All };
             int now = (State == PlayerState.GotAll) ? 2 : Array.IndexOf(order, State);
             PlayerState old = State;
-            SetState(order[(now + step) % 3]);
+            SetState(order[(now + step) % order.Length]);
             if (State == old) { return; }
             EndActions();
             TokenManager.ParticleList.AddLast(new Particle(Pos.X - 110, Pos.Y - Size.Y / 2 - 142, 0, 0, 0.2f,
