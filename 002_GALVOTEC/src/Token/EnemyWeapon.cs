@@ -164,8 +164,8 @@ namespace GALVOTEC.Token
         // original
         public override bool Collision(Actor actor)
         {
-            // flag
-            bool flag = false;
+            // hit
+            bool hit = false;
 
             // actor point
             Vector2[] actorPos = new Vector2[4];
@@ -197,7 +197,7 @@ namespace GALVOTEC.Token
 
             if (0 < t && t < 1 && 0 < d && d < 1)
             {
-                flag = true;
+                hit = true;
             }
 
             // right check
@@ -211,16 +211,16 @@ namespace GALVOTEC.Token
 
                 if (0 < t && t < 1 && 0 < d && d < 1)
                 {
-                    flag = true;
+                    hit = true;
                 }
 
             }
 
             // remove
-            if (flag) IsEffective = false;
+            if (hit) IsEffective = false;
 
-            // return flag
-            return flag;
+            // return hit
+            return hit;
         }
     }
 

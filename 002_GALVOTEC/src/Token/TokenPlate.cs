@@ -655,8 +655,8 @@ namespace GALVOTEC.Token {
             float angle = (float)(Angle / 180 * Math.PI);
             Color color = Color.White;
             if(TokenManager.Thunder!=null && TokenManager.Thunder.HasOrder) {
-                byte tmp=(byte)(255*TokenManager.Thunder.PassedRate);
-                color = new Color(tmp,tmp,tmp);
+                byte gray=(byte)(255*TokenManager.Thunder.PassedRate);
+                color = new Color(gray,gray,gray);
             } else if (HasFadeOrder) { color.A = IsFadeIn ? (byte)(255f * FadePassedFrame / FadeWaitFrame) : (byte)(255f - (255f * FadePassedFrame / FadeWaitFrame)); }
             // Stun grey overrides slow green, which overrides the thunder colour; the fade's alpha
             // is kept. Invincibility then sets alpha to 150, on top of any of these.
