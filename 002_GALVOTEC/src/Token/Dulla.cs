@@ -112,7 +112,7 @@ namespace GALVOTEC.Token
         }
 
         /// <summary>
-        /// This queue is never read or written in the shown code.
+        /// This queue is never read or written.
         /// </summary>
         Queue<Range> RangeQueue = new Queue<Range>(2000);
 
