@@ -148,8 +148,8 @@ namespace GALVOTEC.Token
             {
                 StopSoundCue();
                 speed = (DesiredPos - Pos).Length();
-                // The sign is sent once, and OrderQueue is cleared so later frames at rest do not signal
-                // again.
+                // The sign is sent once, and OrderQueue is cleared so later frames at rest do not
+                // signal again.
                 if (OrderQueue != null)
                 {
                     EventManager.GoSign(OrderQueue.ID);

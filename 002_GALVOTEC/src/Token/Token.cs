@@ -293,8 +293,8 @@ namespace GALVOTEC.Token
                     this.V = new Vector2(0,0);
                     this.HasMoveOrder = false;
 
-                    // Move orders keep their queue in OrderQueue and fade orders in FadeQueue, so each
-                    // order signals its own queue when it finishes.
+                    // Move orders keep their queue in OrderQueue and fade orders in FadeQueue, so
+                    // each order signals its own queue when it finishes.
                     if(this.OrderQueue != null)
                     {
                         EventManager.GoSign(OrderQueue.ID);
